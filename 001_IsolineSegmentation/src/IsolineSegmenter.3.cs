@@ -612,9 +612,9 @@ namespace IsolineSegmentation
         {
             if (allFinalRings == null)
                 return;
+            MyGeometry.Mesh mesh = this.mesh;
             int vertexCount = mesh.VertexCount;
             int faceCount = mesh.FaceCount;
-            MyGeometry.Mesh mesh = this.mesh;
             int cntColor, idx;
             bool[] ringFace = new bool[faceCount];
             int[] color = new int[faceCount];
@@ -786,9 +786,9 @@ namespace IsolineSegmentation
         {
             if (segVertexIndex == null)
                 return;
+            MyGeometry.Mesh mesh = this.mesh;
             int vertexCount = mesh.VertexCount;
             int faceCount = mesh.FaceCount;
-            MyGeometry.Mesh mesh = this.mesh;
             bool[] remainFaces = new bool[faceCount];
             for (int i = 0; i < faceCount; i++)
             {

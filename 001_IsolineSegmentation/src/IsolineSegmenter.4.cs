@@ -223,12 +223,12 @@ namespace IsolineSegmentation
                     int vid2 = this.mesh.FaceIndex[i * 3 + 1];
                     int vid3 = this.mesh.FaceIndex[i * 3 + 2];
                     Gl.glColor3ub(segColors[segFaceIndex[i]].R, segColors[segFaceIndex[i]].G, segColors[segFaceIndex[i]].B);
-                    Gl.glNormal3dv(pn + vid1 * 3);
-                    Gl.glVertex3dv(pv + vid1 * 3);
-                    Gl.glNormal3dv(pn + vid2 * 3);
-                    Gl.glVertex3dv(pv + vid2 * 3);
-                    Gl.glNormal3dv(pn + vid3 * 3);
-                    Gl.glVertex3dv(pv + vid3 * 3);
+                    Gl.glNormal3dv(new IntPtr(pn + vid1 * 3));
+                    Gl.glVertex3dv(new IntPtr(pv + vid1 * 3));
+                    Gl.glNormal3dv(new IntPtr(pn + vid2 * 3));
+                    Gl.glVertex3dv(new IntPtr(pv + vid2 * 3));
+                    Gl.glNormal3dv(new IntPtr(pn + vid3 * 3));
+                    Gl.glVertex3dv(new IntPtr(pv + vid3 * 3));
                 }
                 Gl.glEnd();
                 Gl.glDisableClientState(Gl.GL_VERTEX_ARRAY);
@@ -296,12 +296,12 @@ namespace IsolineSegmentation
                     int vid2 = mesh.FaceIndex[fk + 1];
                     int vid3 = mesh.FaceIndex[fk + 2];
                     Gl.glColor3ub(Color.Red.R, Color.Red.G, Color.Red.B);
-                    Gl.glNormal3dv(pn + vid1 * 3);
-                    Gl.glVertex3dv(pv + vid1 * 3);
-                    Gl.glNormal3dv(pn + vid2 * 3);
-                    Gl.glVertex3dv(pv + vid2 * 3);
-                    Gl.glNormal3dv(pn + vid3 * 3);
-                    Gl.glVertex3dv(pv + vid3 * 3);
+                    Gl.glNormal3dv(new IntPtr(pn + vid1 * 3));
+                    Gl.glVertex3dv(new IntPtr(pv + vid1 * 3));
+                    Gl.glNormal3dv(new IntPtr(pn + vid2 * 3));
+                    Gl.glVertex3dv(new IntPtr(pv + vid2 * 3));
+                    Gl.glNormal3dv(new IntPtr(pn + vid3 * 3));
+                    Gl.glVertex3dv(new IntPtr(pv + vid3 * 3));
                 }
 
                 Gl.glEnd();
@@ -336,8 +336,8 @@ namespace IsolineSegmentation
                 Gl.glBegin(Gl.GL_POINTS);
                 foreach (var index in concaveVertices)
                 {
-                    Gl.glNormal3dv(pn + index * 3);
-                    Gl.glVertex3dv(pv + index * 3);
+                    Gl.glNormal3dv(new IntPtr(pn + index * 3));
+                    Gl.glVertex3dv(new IntPtr(pv + index * 3));
                 }
                 Gl.glEnd();
                 Gl.glDisableClientState(Gl.GL_VERTEX_ARRAY);
@@ -375,12 +375,12 @@ namespace IsolineSegmentation
                         vid2 = mesh.FaceIndex[fk + 1];
                         vid3 = mesh.FaceIndex[fk + 2];
                         Gl.glColor3ub(Color.Red.R, Color.Red.G, Color.Red.B);
-                        Gl.glNormal3dv(pn + vid1 * 3);
-                        Gl.glVertex3dv(pv + vid1 * 3);
-                        Gl.glNormal3dv(pn + vid2 * 3);
-                        Gl.glVertex3dv(pv + vid2 * 3);
-                        Gl.glNormal3dv(pn + vid3 * 3);
-                        Gl.glVertex3dv(pv + vid3 * 3);
+                        Gl.glNormal3dv(new IntPtr(pn + vid1 * 3));
+                        Gl.glVertex3dv(new IntPtr(pv + vid1 * 3));
+                        Gl.glNormal3dv(new IntPtr(pn + vid2 * 3));
+                        Gl.glVertex3dv(new IntPtr(pv + vid2 * 3));
+                        Gl.glNormal3dv(new IntPtr(pn + vid3 * 3));
+                        Gl.glVertex3dv(new IntPtr(pv + vid3 * 3));
                     }
                     int i = 0;
                     if (line.leftStrips != null)
@@ -398,12 +398,12 @@ namespace IsolineSegmentation
                             vid1 = mesh.FaceIndex[fk];
                             vid2 = mesh.FaceIndex[fk + 1];
                             vid3 = mesh.FaceIndex[fk + 2];
-                            Gl.glNormal3dv(pn + vid1 * 3);
-                            Gl.glVertex3dv(pv + vid1 * 3);
-                            Gl.glNormal3dv(pn + vid2 * 3);
-                            Gl.glVertex3dv(pv + vid2 * 3);
-                            Gl.glNormal3dv(pn + vid3 * 3);
-                            Gl.glVertex3dv(pv + vid3 * 3);
+                            Gl.glNormal3dv(new IntPtr(pn + vid1 * 3));
+                            Gl.glVertex3dv(new IntPtr(pv + vid1 * 3));
+                            Gl.glNormal3dv(new IntPtr(pn + vid2 * 3));
+                            Gl.glVertex3dv(new IntPtr(pv + vid2 * 3));
+                            Gl.glNormal3dv(new IntPtr(pn + vid3 * 3));
+                            Gl.glVertex3dv(new IntPtr(pv + vid3 * 3));
                         }
                     }
 
@@ -421,12 +421,12 @@ namespace IsolineSegmentation
                                 vid1 = mesh.FaceIndex[fk];
                                 vid2 = mesh.FaceIndex[fk + 1];
                                 vid3 = mesh.FaceIndex[fk + 2];
-                                Gl.glNormal3dv(pn + vid1 * 3);
-                                Gl.glVertex3dv(pv + vid1 * 3);
-                                Gl.glNormal3dv(pn + vid2 * 3);
-                                Gl.glVertex3dv(pv + vid2 * 3);
-                                Gl.glNormal3dv(pn + vid3 * 3);
-                                Gl.glVertex3dv(pv + vid3 * 3);
+                                Gl.glNormal3dv(new IntPtr(pn + vid1 * 3));
+                                Gl.glVertex3dv(new IntPtr(pv + vid1 * 3));
+                                Gl.glNormal3dv(new IntPtr(pn + vid2 * 3));
+                                Gl.glVertex3dv(new IntPtr(pv + vid2 * 3));
+                                Gl.glNormal3dv(new IntPtr(pn + vid3 * 3));
+                                Gl.glVertex3dv(new IntPtr(pv + vid3 * 3));
                             }
                         }
 

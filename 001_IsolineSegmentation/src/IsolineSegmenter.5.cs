@@ -6,11 +6,9 @@ using System.IO;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
-using MeshCutByIsoline;
 using Tao.OpenGl;
 using HungarianAlgorithm;
 using MyCholmodSolver;
-using Accord.Statistics.Distributions.Univariate;
 namespace IsolineSegmentation
 {
     // main pipeline of the symmetry-based segmentation algorithm
@@ -794,6 +792,10 @@ namespace IsolineSegmentation
         double[] faceAreas = null;
         double totalFaceArea = 0;
         #region color settings
+        // display switches behind ShowFacesOnStroke, ShowFronts, showMatchedFeaturePoints,
+        // showPairwiseDescriptors, ShowStartingPoint, showCrtFeaturePointsIndex and
+        // ShowIsoSegmentsOnSelectedFace
+        private bool ai = false, aj = false, ak = false, al = false, am = false, an = false, ao = false;
         private bool showGaussianCurvature = false;
         private bool showFaceGradient = false;
         private bool showVertexGradient = false;

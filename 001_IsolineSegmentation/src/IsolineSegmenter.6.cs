@@ -9,12 +9,9 @@ using System.Drawing;
 
 // For field display
 using Tao.OpenGl;
-using Tao.FreeGlut;
 
 using MyGeometry;
-using Accord.Math;
 using Accord.Statistics;
-using Accord.MachineLearning;
 
 namespace IsolineSegmentation
 {

@@ -4,17 +4,12 @@ using System.Drawing;
 using System.Collections.Generic;
 
 using Tao.OpenGl;
-using MeshView;
 using MyGeometry;
-using MyMeshOperator;
-using MyVisualizationUtility;
-using MyNumerics;
-using MyMeshCutter;
 
 
 namespace IsolineSegmentation
 {
-    public partial class IsolineSegmenter : IMeshDisplay
+    public partial class IsolineSegmenter : MeshView.IMeshDisplay
     {
         public enum LaplacianMatrixType { Gaussian, Cotangent, Uniform, InverseGaussianAsymmetric, InverseGaussianSymmetric, Liu, AreaCase, MeshSnapping };
         public enum Algorithm { ShapeCorrespondence, SegmentationAndSkeleton, IntrinsicSymmetry };

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.ComponentModel;
 
-using MeshView;
 
 namespace IsolineSegmentation
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MyGeometry;
-using MyGeometry.Topology;
-using MyGeometry.Display;
 using System.Drawing;
 namespace IsolineSegmentation
 {
@@ -85,4 +83,36 @@ namespace IsolineSegmentation
             return 0;
         }
     };
+    /// <summary>
+    /// The path between two feature points, as the nodes along it from source to target.
+    /// </summary>
+    public class PairwisePath
+    {
+        public int src = -1;
+        public int tar = -1;
+        public List<IsolineSegmenter.GNode> points = null;
+        public PairwisePath(int source, int target, List<IsolineSegmenter.GNode> points)
+        {
+            src = source;
+            tar = target;
+            this.points = points;
+        }
+    }
+    /// <summary>
+    /// A vertex with a value; sorts by value in ascending order, so the nearest comes first.
+    /// </summary>
+    public class FeatureDistanceRecord : IComparable<FeatureDistanceRecord>
+    {
+        public int index = -1;
+        public double value = 0;
+        public FeatureDistanceRecord(int index, double value)
+        {
+            this.index = index;
+            this.value = value;
+        }
+        public int CompareTo(FeatureDistanceRecord other)
+        {
+            return value.CompareTo(other.value);
+        }
+    }
 }

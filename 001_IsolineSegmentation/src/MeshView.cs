@@ -106,7 +106,8 @@ namespace IsolineSegmentation
             Viewing = 0,
             Selection = 1,
             Picking = 2,
-            Sketching = 3
+            Sketching = 3,
+            ComponentGrouping = 4
         }
 
         bool showVertices = false;
@@ -886,6 +887,33 @@ namespace IsolineSegmentation
             }
 
             Gl.glDisable(Gl.GL_LIGHTING);
+        }
+
+        /// <summary>
+        /// Draws the mesh in the record's ModelColor, blended by its alpha, without lighting.
+        /// </summary>
+        private unsafe void DrawTansparent()
+        {
+            Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_FILL);
+            Gl.glEnable(Gl.GL_BLEND);
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
+
+            MyGeometry.Mesh mesh = meshRecord.Mesh;
+            Color c = meshRecord.ModelColor;
+            Gl.glColor4ub(c.R, c.G, c.B, c.A);
+            Gl.glEnableClientState(Gl.GL_VERTEX_ARRAY);
+
+            fixed (double* p = mesh.VertexPos)
+            {
+                fixed (int* q = mesh.FaceIndex)
+                {
+                    Gl.glVertexPointer(3, Gl.GL_DOUBLE, 0, new IntPtr(p));
+                    Gl.glDrawElements(Gl.GL_TRIANGLES, mesh.FaceCount * 3, Gl.GL_UNSIGNED_INT, new IntPtr(q));
+                }
+            }
+
+            Gl.glDisableClientState(Gl.GL_VERTEX_ARRAY);
+            Gl.glDisable(Gl.GL_BLEND);
         }
 
         private unsafe void DrawSmoothShaded()

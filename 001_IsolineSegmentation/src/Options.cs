@@ -1,7 +1,6 @@
 using System.ComponentModel;
 
 using MyGeometry;
-using Accord.Math;
 using Accord.Statistics;
 
 namespace IsolineSegmentation
@@ -23,9 +22,11 @@ namespace IsolineSegmentation
             #region 初始隔离线的计算选项
 
             /// <summary>
-            /// Laplacian used to build the harmonic fields. It starts as Unknown.
+            /// Laplacian used to build the harmonic fields. It starts as Cotangent.
             /// </summary>
-            public LaplacianMatrixType MatrixLType = LaplacianMatrixType.Unknown;
+            private LaplacianMatrixType matrixLType = LaplacianMatrixType.Cotangent;
+            [Category("Segmentation Field")]
+            public LaplacianMatrixType MatrixLType { get { return matrixLType; } set { matrixLType = value; } }
 
             /// <summary>
             /// Number of isolines taken from each pairwise field.

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using MyGeometry;
-using MyGeometry.Topology;
-using MyGeometry.Control;
-using MyGeometry.Display;
 using System.Drawing;
 
 using System.ComponentModel;

@@ -124,7 +124,7 @@ namespace FunctionalSubstructure
                 return new MyGeometry.Vector3d();
             }
             MyGeometry.Vector3d dis = boundingBox.points3[6].pos - boundingBox.points3[0].pos;
-            return new FunctionalSubstructure.MyGeometry.Vector3d(Math.Abs(dis.x), Math.Abs(dis.y), Math.Abs(dis.z));
+            return new MyGeometry.Vector3d(Math.Abs(dis.x), Math.Abs(dis.y), Math.Abs(dis.z));
         }
 
         /// <summary>

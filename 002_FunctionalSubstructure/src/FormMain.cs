@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using MyGeometry;
+using IsolineSegmentation;
 
 
 namespace FunctionalSubstructure
@@ -474,8 +475,8 @@ namespace FunctionalSubstructure
 
         private void toolStripButtonShowHideEdges_Click(object sender, EventArgs e)
         {
-            meshView.showWireFrame = !meshView.showWireFrame;
-            toolStripButtonShowHideEdges.Checked = meshView.showWireFrame;
+            meshView.ShowHiddenLine = !meshView.ShowHiddenLine;
+            toolStripButtonShowHideEdges.Checked = meshView.ShowHiddenLine;
             meshView.Refresh();
         }
 
@@ -661,7 +662,7 @@ namespace FunctionalSubstructure
             this.buttonShowHideDownPanel = new System.Windows.Forms.Button();
             this.buttonCloseModel = new System.Windows.Forms.Button();
             this.buttonShowHideRightPanel = new System.Windows.Forms.Button();
-            this.meshView = new FunctionalSubstructure.MeshView();
+            this.meshView = new IsolineSegmentation.MeshView();
             this.buttonClearOutputText = new System.Windows.Forms.Button();
             this.textBoxOutputText = new System.Windows.Forms.TextBox();
             this.tabControlMain = new System.Windows.Forms.TabControl();
@@ -839,7 +840,7 @@ namespace FunctionalSubstructure
             this.meshView.AutoSwapBuffers = true;
             this.meshView.BackColor = System.Drawing.SystemColors.Control;
             this.meshView.ColorBits = ((byte)(32));
-            this.meshView.CurrentMode = FunctionalSubstructure.MeshView.EnumOperationMode.Viewing;
+            this.meshView.CurrentMode = IsolineSegmentation.MeshView.EnumOperationMode.Viewing;
             this.meshView.DepthBits = ((byte)(16));
             this.meshView.Location = new System.Drawing.Point(3, 3);
             this.meshView.MeshRecord = null;

@@ -1,6 +1,5 @@
 using System;
 using MyGeometry;
-using MyGeometry.Topology;
 namespace MyGeometry
 {
     /// <summary>
