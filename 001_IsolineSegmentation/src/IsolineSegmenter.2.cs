@@ -683,6 +683,9 @@ namespace IsolineSegmentation
 		void GetTopPairDescriptors()
 		{
 			int nvts = featurePoints.Length;
+			pairDescriptors = new PairwiseDescriptor[nvts, nvts];
+			allPairwiseIsolines = new List<Isoline>[nvts, nvts];
+			allPairwiseFields = new double[nvts, nvts][];
 			var container = new List<VertexPair>[nvts];
 			for (int i = 0; i < nvts; i++)
 			{

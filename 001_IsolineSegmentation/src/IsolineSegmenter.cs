@@ -14,7 +14,6 @@ namespace IsolineSegmentation {
 
 	using Accord.Statistics.Analysis;
 
-	[TypeConverterAttribute(typeof(IsolineSegmenterConverter))]
 	public partial class IsolineSegmenter : MeshView.IMeshDisplay {
 		/* ============================================================ */
 		private int[] featurePoints;
@@ -649,7 +648,7 @@ namespace IsolineSegmentation {
 				finalSegments[idx].faces.Add(i);
 			}
 
-			ComputeVertexColors();
+			SegmentationStyle = ShowSegmentationStyle.By_Face;
 		}
 
 		// merge all nodes which were closed

@@ -7,6 +7,7 @@ namespace IsolineSegmentation
 {
     public partial class IsolineSegmenter
     {
+        [TypeConverter(typeof(IsolineSegmenterConverter))]
         public partial class Options
         {
             #region 算法设置部分
