@@ -200,8 +200,8 @@ namespace IsolineSegmentation
                             break;
                         }
                         // Positive when both neighbouring layers are narrower than the ring
-                        // itself, meaning the ring sits in a neck. Dividing by the largest ring
-                        // radius of all lines keeps the scores comparable across rings.
+                        // itself, negative when the ring sits in a neck. Dividing by the largest
+                        // ring radius of all lines keeps the scores comparable across rings.
                         double ratio = (origRadius * 2 - r1 - r2) / maxR;
                         double weight = -(i - 2) * (i - 2) / sigma2;
                         double w = Math.Exp(weight);
@@ -1048,6 +1048,94 @@ namespace IsolineSegmentation
             AssignComponentsColors();
             FindFinalSegmentation();
             SmoothSegmentation();
+        }
+        /// <summary>
+        /// Cuts the mesh into numOfSegments parts: the candidate rings are found once from the
+        /// fields in allFieldValues, and numOfSegments - 1 of them cut the mesh.
+        /// </summary>
+        public void RunSegmentation(int numOfSegments)
+        {
+            if (allFieldValues == null) return;
+            if (allFoundedRings == null)
+                FindCandidateRings();
+            SetNumOfSegments(numOfSegments - 1);
+        }
+        /// <summary>
+        /// The fields are scaled to [0, 1], the range of the isoline levels. Rings of their
+        /// isolines that split the mesh where it narrows (narrower than the strips beside them,
+        /// volumeVariation below 0) are possible cuts; taken best score (concavity times gradient)
+        /// first, a ring is kept as a candidate unless it crosses a kept ring or the two strips
+        /// beside it on either side, so kept rings cut the mesh apart.
+        /// </summary>
+        private void FindCandidateRings()
+        {
+            int Q = allFieldValues.Length;
+            int Fnum = mesh.FaceCount;
+            allFieldFaceGradient = new double[Q][];
+            sumFaceGradient = new double[Fnum];
+            for (int q = 0; q < Q; q++)
+            {
+                NormalizeData(allFieldValues[q]);
+                allFieldFaceGradient[q] = ComputeFaceGradient(allFieldValues[q]);
+                for (int f = 0; f < Fnum; f++)
+                    sumFaceGradient[f] += allFieldFaceGradient[q][f];
+            }
+            FindAllIsolnes();
+            FindAllIsoRings();
+
+            List<Isoline> rings = new List<Isoline>();
+            foreach (var fieldRings in allIsolineRings)
+                rings.AddRange(fieldRings);
+            ComputeIsolineGlobalConcavity(rings);
+            possibleCandidates = rings.FindAll(r => r.leftStrips != null && r.volumeVariation < 0);
+            allCandidateRings = possibleCandidates;
+            ComputeCandidateFaceScores();
+            ComputeCandidateIsolineGradient();
+
+            PriorityQueue queue = new PriorityQueue();
+            for (int i = 0; i < possibleCandidates.Count; i++)
+                queue.Insert(new RingRecord(i, -possibleCandidates[i].volumeVariation * possibleCandidates[i].gradient));
+            bool[] taken = new bool[Fnum];
+            allFoundedRings = new List<Isoline>();
+            List<double> scores = new List<double>();
+            while (!queue.IsEmpty())
+            {
+                RingRecord rr = queue.DeleteMin() as RingRecord;
+                Isoline ring = possibleCandidates[rr.index];
+                if (ring.segments.Any(s => taken[s.FaceIndex])) continue;
+                foreach (var s in ring.segments) taken[s.FaceIndex] = true;
+                foreach (var strip in ring.leftStrips.Take(2).Concat(ring.rightStrips.Take(2)))
+                    foreach (var f in strip) taken[f] = true;
+                allFoundedRings.Add(ring);
+                scores.Add(rr.score);
+            }
+            ringsScores = scores.ToArray();
+            candidateRingsGroup = new List<List<Isoline>>();
+            for (int q = 0; q < Q; q++)
+                candidateRingsGroup.Add(allFoundedRings.FindAll(r => r.fieldIndex == q));
+            allCandidateRings = new List<Isoline>(allFoundedRings);
+            finalRingsColors = GenerateColors(ringsScores);
+            allFinalRings = new List<Isoline>();
+            Program.OutputText("candidate rings: " + allCandidateRings.Count + " of " + possibleCandidates.Count, true);
+        }
+        /// <summary>
+        /// Length of the field's gradient on each face, from the field's values at its corners.
+        /// </summary>
+        private double[] ComputeFaceGradient(double[] field)
+        {
+            double[] g = new double[mesh.FaceCount];
+            for (int f = 0; f < mesh.FaceCount; f++)
+            {
+                Vector3d grad = new Vector3d();
+                Vector3d[] p = new Vector3d[3];
+                for (int k = 0; k < 3; k++)
+                    p[k] = new Vector3d(mesh.VertexPos, mesh.FaceIndex[f * 3 + k] * 3);
+                Vector3d n = (p[1] - p[0]).Cross(p[2] - p[0]);
+                for (int k = 0; k < 3; k++)
+                    grad += field[mesh.FaceIndex[f * 3 + k]] * n.Cross(p[(k + 2) % 3] - p[(k + 1) % 3]);
+                g[f] = grad.Length() / n.Dot(n);
+            }
+            return g;
         }
         private int initialRandomPoint = -1;
         private double[] initialField = null;

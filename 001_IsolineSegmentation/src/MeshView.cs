@@ -1220,7 +1220,8 @@ namespace IsolineSegmentation
             if (rings == null || rings.Count < 1) return;
 
             double depthTolerance = this.depthTolerance;
-            OpenGLProjector p = new OpenGLProjector();
+            ObtainGLProjector();
+            OpenGLProjector p = glProjector;
 
             Rectangle viewport = new Rectangle(0, 0, Width, Height);
 
