@@ -419,13 +419,13 @@ namespace IsolineSegmentation
                 for (int k = 0; k < cols; k++)
                 {
                     double d = this.featureDistMatrix[j][k];
+                    FeaturePair fp = new FeaturePair(featureSet1[j], featureSet2[k], d);
+                    possiblePairs[j, k] = fp;
                     if (d < cutOff)
                     {
-                        FeaturePair fp = new FeaturePair(featureSet1[j], featureSet2[k], d);
                         // order is this pair's index in candidatePairs; KPairsVoting relies on it
                         // as the tree index.
                         fp.order = cnt++;
-                        possiblePairs[j, k] = fp;
                         candiates.Add(fp);
                     }
                 }
@@ -475,8 +475,8 @@ namespace IsolineSegmentation
         }
         /// <summary>
         /// Lists every group of K candidate pairs that share no feature on either side, scores each
-        /// group, and adds that score to every pair in it. A Hungarian assignment on the summed
-        /// table then picks the final matches.
+        /// group, and adds a vote weighted by that score to every pair in it. A Hungarian assignment
+        /// on the summed votes then picks the final matches.
         /// </summary>
         unsafe void KPairsVoting(int K)
         {
@@ -661,16 +661,16 @@ namespace IsolineSegmentation
                 }
 
 
-                // Lower total means a better group. The table holds summed costs, which is why the
-                // assignment minimizes it.
+                // Lower total means a better group, so its vote exp(-totalCost) is larger; the
+                // assignment minimizes the negated votes.
                 double totalCost = nodeCost + pathLenPenatly + distPenatly + tPenaty;
                 foreach (FeaturePair p in path)
                 {
                     int idx1 = p.I.index;
                     int idx2 = p.J.index;
                     // Sums over every group the pair appears in. Pairs that appear in no group
-                    // keep a cost of 0, which makes them cheapest for the solver.
-                    votingtable[idx1][idx2] += totalCost;
+                    // keep 0 votes, which makes them the last choice for the solver.
+                    votingtable[idx1][idx2] += Math.Exp(-totalCost);
                 }
             }
 
@@ -678,7 +678,7 @@ namespace IsolineSegmentation
             for (int j = 0; j < rows; j++)
                 for (int k = 0; k < cols; k++)
                 {
-                    costs[j * cols + k] = this.votingtable[j][k];
+                    costs[j * cols + k] = -this.votingtable[j][k];
                 }
             HungarianAlgorithm.Hungarian solver = new HungarianAlgorithm.Hungarian();
             int[] assigns = new int[rows];
@@ -697,8 +697,6 @@ namespace IsolineSegmentation
                 // A negative entry marks a row left unassigned, which happens when there are more
                 // rows than columns.
                 if (idx < 0) continue;
-                // possiblePairs holds null for combinations that were not candidates, so a null
-                // may be added here.
                 matchedPairs.Add(possiblePairs[j, idx]);
             }
         }
