@@ -412,6 +412,10 @@ namespace IsolineSegmentation
                         Refresh();
                     }
                     break;
+
+                case EnumOperationMode.ComponentGrouping:
+                    ComponentGroupingClick(e);
+                    break;
             }
         }
 
@@ -438,9 +442,11 @@ namespace IsolineSegmentation
                 if (meshRecord == null || meshRecord.Mesh == null)
                 {
 
-                    // With no mesh the view is cleared to the system control color.
+                    // With no mesh the view is cleared to the system control color and shows only
+                    // the shapes of the functional substructure part.
                     Gl.glClearColor(back.R / 255f, back.G / 255f, back.B / 255f, 0);
                     Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
+                    DrawSubstructure(true);
                     SwapBuffers();
                 }
                 else
@@ -493,6 +499,7 @@ namespace IsolineSegmentation
                     {
                         id.Display();
                     }
+                    DrawSubstructure(false);
 
                     DrawStrokes();
 

@@ -23,6 +23,7 @@ namespace IsolineSegmentation
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            MeshView.LoadSpatialGraphs(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes"));
             formMain = new FormMain();
             Application.Run(formMain);
         }

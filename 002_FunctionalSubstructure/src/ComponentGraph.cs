@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -30,6 +32,50 @@ namespace FunctionalSubstructure
         {
             nodes = new List<ComponentGraphNode>();
             edges = new List<ComponentGraphEdge>();
+        }
+        /// <summary>
+        /// Reads a graph file (format in README.md). Nodes are named by componentIndex in edges and
+        /// slots; part meshes are read from the graph file's folder.
+        /// </summary>
+        public static ComponentGraph Load(string file)
+        {
+            ComponentGraph graph = new ComponentGraph();
+            Func<string, ComponentGraphNode> node = s => graph.nodes.Find(n => n.componentIndex == int.Parse(s));
+            Func<string[], int, Vector3d> vec = (t, i) => new Vector3d(double.Parse(t[i], CultureInfo.InvariantCulture),
+                double.Parse(t[i + 1], CultureInfo.InvariantCulture), double.Parse(t[i + 2], CultureInfo.InvariantCulture));
+            foreach (string line in File.ReadAllLines(file))
+            {
+                string[] t = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (t.Length == 0) continue;
+                switch (t[0])
+                {
+                    case "classname": graph.classname = t[1]; break;
+                    case "meshfile": graph.meshfile = t[1]; break;
+                    case "node":
+                        ComponentGraphNode n = new ComponentGraphNode(int.Parse(t[1]));
+                        n.name = t[2];
+                        n.meshfile = Path.Combine(Path.GetDirectoryName(file), t[3]);
+                        n.pos = vec(t, 4);
+                        n.scale = vec(t, 7);
+                        n.isgroundcontact = bool.Parse(t[10]);
+                        graph.nodes.Add(n);
+                        break;
+                    case "edge":
+                        ComponentGraphEdge e = new ComponentGraphEdge(node(t[1]), node(t[2]), bool.Parse(t[4]));
+                        e.type = (ComponentEdgeType)Enum.Parse(typeof(ComponentEdgeType), t[3]);
+                        e.start.edges.Add(e); e.end.edges.Add(e);
+                        graph.edges.Add(e);
+                        break;
+                    case "slot":
+                        List<Vector3d> pts = new List<Vector3d>();
+                        for (int i = 4; i + 2 < t.Length; i += 3)
+                            pts.Add(vec(t, i));
+                        Slot slot = new Slot(node(t[1]), node(t[2]), pts, int.Parse(t[3]));
+                        slot.start.contactSlots.Add(slot); slot.end.contactSlots.Add(slot);
+                        break;
+                }
+            }
+            return graph;
         }
         /// <summary>get all symmetry triplets </summary>
         public void GetSymmetryTriplets()

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using FunctionalSubstructure;
+using IsolineSegmentation;
+using MyGeometry;
+using Xunit;
+
+namespace Tests
+{
+    public class SubstructureTests
+    {
+        static ComponentGraph Shape(string name)
+        {
+            return ComponentGraph.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes", name + ".graph"));
+        }
+
+        static bool Inside(Vector3d p, Mesh m)
+        {
+            double e = 1e-9;
+            return p.x >= m.minCoord.x - e && p.y >= m.minCoord.y - e && p.z >= m.minCoord.z - e
+                && p.x <= m.maxCoord.x + e && p.y <= m.maxCoord.y + e && p.z <= m.maxCoord.z + e;
+        }
+
+        /// <summary>Each part taken from an anchor touches one of idl's parts at each of its slots.</summary>
+        static void AssertSlotsTouch(List<CuboidMeshComponent> shape, ComponentGraph idl)
+        {
+            foreach (CuboidMeshComponent c in shape.Where(c => !idl.nodes.Contains(c.node)))
+                foreach (Slot s in c.node.contactSlots)
+                {
+                    Assert.True(Inside(s.center, c.mesh));
+                    Assert.Contains(shape, d => idl.nodes.Contains(d.node) && Inside(s.center, d.mesh));
+                }
+        }
+
+        [Fact]
+        public void LoaderReadsNodesEdgesAndSlotsOfAShippedShape()
+        {
+            ComponentGraph table = Shape("table");
+            Assert.Equal("table", table.classname);
+            Assert.Equal("table.obj", table.meshfile);
+            Assert.Equal(5, table.nodes.Count);
+            Assert.Equal(6, table.edges.Count);
+            ComponentGraphNode top = table.nodes[0], leg = table.nodes[1];
+            Assert.Equal("leg_front_left", leg.name);
+            Assert.True(leg.isgroundcontact && !top.isgroundcontact);
+            Assert.True(File.Exists(leg.meshfile));
+            Assert.Equal(new Vector3d(-0.35, -0.175, 0.2), leg.pos);
+            Assert.Equal(0.4, leg.scale.y);
+            // edges and slots are held by both ends
+            Assert.Equal(4, top.edges.Count);
+            Assert.Equal(2, leg.edges.Count);
+            Assert.Equal(ComponentEdgeType.Symmetry, leg.edges[1].type);
+            Assert.Same(table.nodes[2], leg.edges[1].end);
+            Assert.Equal(4, top.contactSlots.Count);
+            Slot slot = leg.contactSlots.Single();
+            Assert.Contains(slot, top.contactSlots);
+            Assert.Equal(4, slot.contactPoints.Count);
+            Assert.Equal(0.025, slot.center.y, 9);
+            Assert.Equal(-0.35, slot.center.x, 9);
+        }
+
+        [Fact]
+        public void TripletsOfShippedShapesAreTheirSymmetricPairsAndTheirMerge()
+        {
+            ComponentGraph chair = Shape("chair");
+            chair.GetSymmetryTriplets();
+            Assert.Equal(new[] { Functionality.supportive, Functionality.anti_supportive }, chair.symmtryTriplets.Select(t => t.functionality));
+            Assert.Equal(new[] { "leg_left", "leg_right", "seat" }, chair.symmtryTriplets[0].nodes.Select(n => n.name));
+
+            // the table's two leg pairs merge into one triplet of supernodes, put first
+            ComponentGraph table = Shape("table");
+            table.GetSymmetryTriplets();
+            Assert.Equal(3, table.symmtryTriplets.Count);
+            SymmetryTriplet merged = table.symmtryTriplets[0];
+            Assert.Equal(2, merged.kidsTriplets.Count);
+            Assert.All(table.symmtryTriplets, t => Assert.Equal(Functionality.supportive, t.functionality));
+            ComponentGraphNode left = merged.nodes[0];
+            Assert.Equal(new[] { "leg_front_left", "leg_back_left" }, left.kids.Select(n => n.name));
+            Assert.Equal(-0.35, left.pos.x, 9);
+            Assert.Equal(0, left.pos.z, 9);
+            Assert.Equal(0.45, left.scale.z, 9);
+            Assert.Equal(0.4, left.scale.y, 9);
+            Slot superslot = left.contactSlots.Single();
+            Assert.Same(table.nodes[0], superslot.end);
+            Assert.Equal(8, superslot.contactPoints.Count);
+        }
+
+        [Fact]
+        public void SynthesisOnTwoShapesReplacesLegsSoThatTheyMeetTheSeatAndStepsThroughResults()
+        {
+            MeshView view = App.Form.GetMeshView();
+            ComponentGraph chair = Shape("chair"), table = Shape("table");
+            chair.GetSymmetryTriplets();
+            table.GetSymmetryTriplets();
+            view.Clear();
+            view.TripletsGraphReshuffle(chair, new List<ComponentGraph> { table });
+            List<CuboidMeshComponent> shape = view.synthesizedCuboidMeshComponents.Single();
+            AssertSlotsTouch(shape, chair);
+            // the chair keeps seat, back and arms and stands on the table's four legs, fitted
+            // between its seat and the floor at its leg panels
+            Assert.Equal(new[] { "seat", "back", "arm_left", "arm_right" }, shape.Where(c => chair.nodes.Contains(c.node)).Select(c => c.node.name));
+            List<CuboidMeshComponent> legs = shape.Where(c => table.nodes.Contains(c.node)).ToList();
+            Assert.Equal(4, legs.Count);
+            foreach (CuboidMeshComponent leg in legs)
+            {
+                Assert.Equal(-0.03, leg.mesh.maxCoord.y, 9);
+                Assert.Equal(-0.43, leg.mesh.minCoord.y, 9);
+                Assert.Equal(0.22, Math.Abs((leg.mesh.maxCoord.x + leg.mesh.minCoord.x) / 2), 9);
+            }
+
+            view.TripletsGraphReshuffle(table, new List<ComponentGraph> { chair });
+            shape = view.synthesizedCuboidMeshComponents[1];
+            AssertSlotsTouch(shape, table);
+            Assert.Equal(3, shape.Count);
+            Assert.Same(view.synthesizedCuboidMeshComponents[0], App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
+            view.NextModel();
+            Assert.Same(shape, App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
+            view.NextModel();
+            view.PrevModel();
+            view.PrevModel();
+            Assert.Same(shape, App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
+            view.Clear();
+            Assert.Empty(view.synthesizedCuboidMeshComponents);
+            Assert.Null(App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
+        }
+
+        [Fact]
+        public void SynthesisOnThreeShapesMakesTwoShapesPerShape()
+        {
+            MeshView view = App.Form.GetMeshView();
+            List<ComponentGraph> shapes = new[] { "chair", "table", "stool" }.Select(Shape).ToList();
+            shapes.ForEach(g => g.GetSymmetryTriplets());
+            view.Clear();
+            foreach (ComponentGraph idl in shapes)
+            {
+                view.TripletsGraphReshuffle(idl, shapes.Where(g => g != idl).ToList());
+                foreach (List<CuboidMeshComponent> shape in view.synthesizedCuboidMeshComponents.Skip(view.synthesizedCuboidMeshComponents.Count - 2))
+                    AssertSlotsTouch(shape, idl);
+            }
+            Assert.Equal(6, view.synthesizedCuboidMeshComponents.Count);
+            view.Clear();
+        }
+
+        [Fact]
+        public void D0AndD9BrowseTheShippedShapes()
+        {
+            FormMain form = App.Form;
+            if (MeshView.spatialgraphs.Count == 0)
+                MeshView.LoadSpatialGraphs(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes"));
+            Assert.Equal(3, MeshView.spatialgraphs.Count);
+            List<ComponentGraph> seen = new List<ComponentGraph>();
+            foreach (Keys key in new[] { Keys.D0, Keys.D0, Keys.D0, Keys.D0, Keys.D9 })
+            {
+                App.Call(form, "FormMain_KeyDown", form, new KeyEventArgs(key));
+                List<CuboidMeshComponent> shown = App.Get<List<CuboidMeshComponent>>(form.GetMeshView(), "shownComponents");
+                ComponentGraph graph = MeshView.spatialgraphs.Single(g => g.nodes.Contains(shown[0].node));
+                Assert.Equal(graph.nodes, shown.Select(c => c.node));
+                seen.Add(graph);
+            }
+            // three steps show all three shapes, the fourth wraps round, D9 steps back
+            Assert.Equal(3, seen.Take(3).Distinct().Count());
+            Assert.Same(seen[0], seen[3]);
+            Assert.Same(seen[3], seen[4]);
+            form.GetMeshView().Clear();
+        }
+
+        [Fact]
+        public void MeshIsSplitIntoItsPiecesAndPickedPiecesAreGrouped()
+        {
+            MeshView view = App.Form.GetMeshView();
+            Mesh mesh;
+            using (StreamReader sr = new StreamReader(App.DataPath("pieces.obj")))
+                mesh = new Mesh(sr, false);
+            MeshRecord rec = new MeshRecord(mesh);
+            view.meshes.Add(rec);
+            view.MeshRecord = rec;
+            view.DividMeshIntoCompnents();
+            Assert.Equal(3, view.meshComponents.Count);
+            foreach (MeshComponent c in view.meshComponents)
+            {
+                Assert.Equal(4, c.vertexIndex.Length);
+                Assert.Equal(12, c.faceIndex.Length);
+                for (int i = 0; i < c.faceIndex.Length; i++)
+                    Assert.Equal(mesh.FaceIndex[c.index * 12 + i], c.vertexIndex[c.faceIndex[i]]);
+            }
+            view.pickedComponents.Add(view.meshComponents[0]);
+            view.pickedComponents.Add(view.meshComponents[2]);
+            view.GroupComponents();
+            Assert.Equal(2, view.meshComponents.Count);
+            Assert.Empty(view.pickedComponents);
+            MeshComponent merged = view.meshComponents[1];
+            Assert.Equal(new[] { 0, 1, 2, 3, 8, 9, 10, 11 }, merged.vertexIndex);
+            Assert.Equal(mesh.FaceIndex.Take(12).Concat(mesh.FaceIndex.Skip(24)), merged.faceIndex.Select(f => merged.vertexIndex[f]));
+            for (int i = 0; i < merged.vertexPos.Length; i++)
+                Assert.Equal(mesh.VertexPos[merged.vertexIndex[i / 3] * 3 + i % 3], merged.vertexPos[i]);
+            view.meshes.Remove(rec);
+            view.MeshRecord = null;
+        }
+    }
+}
