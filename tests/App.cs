@@ -29,7 +29,10 @@ namespace Tests
 
         public static object Call(object target, string method, params object[] args)
         {
-            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            MethodInfo m = null;
+            foreach (MethodInfo candidate in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+                if (candidate.Name == method && candidate.GetParameters().Length == args.Length)
+                    m = candidate;
             try
             {
                 return m.Invoke(target, args);
@@ -43,6 +46,17 @@ namespace Tests
         public static T Get<T>(object target, string field)
         {
             return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        }
+
+        /// <summary>Closes every tab the way the close button does.</summary>
+        public static void CloseAll()
+        {
+            System.Windows.Forms.TabControl tabs = Get<System.Windows.Forms.TabControl>(Form, "tabControlMain");
+            while (tabs.TabPages.Count > 0)
+            {
+                tabs.SelectedIndex = 0;
+                Call(Form, "buttonCloseModel_Click", null, null);
+            }
         }
 
         public static string DataPath(string name)

@@ -379,34 +379,39 @@ namespace FunctionalSubstructure
             dlg.CheckFileExists = true;
             DialogResult result = dlg.ShowDialog(this);
             if (result == DialogResult.OK)
-            {
-                string filepath = dlg.FileName;
-                string[] temp = filepath.Split('.');
-                string suffix;
-                // Split always returns at least one element, so suffix is the text after the last
-                // dot, or the whole path if there is no dot.
-                if (temp.Length > 0)
-                    suffix = temp[temp.Length - 1];
-                else
-                    suffix = "obj";
-                string filename = Path.GetFileName(filepath);
-                // Assumes a three-letter extension plus the dot, which holds for .obj and .off.
-                objectName = filepath.Substring(0, filepath.Length - 4);
-                StreamReader sr = new StreamReader(filepath);
-                Mesh mesh = new Mesh(sr,suffix);
-                sr.Close();
-                MeshRecord rec = new MeshRecord(mesh);
-                rec.Filename = filepath;
-                //add to the meshview
-                meshView.meshes.Add(rec);
-                meshView.MeshRecord = rec;
-                
-                meshView.DividMeshIntoCompnents();
-               
-                AddTabObject(rec);
-                return mesh;
-            }
+                return LoadMesh(dlg.FileName);
             return null;
+        }
+
+        /// <summary>
+        /// Loads the mesh file at filepath and shows it in a new tab.
+        /// </summary>
+        private Mesh LoadMesh(string filepath)
+        {
+            string[] temp = filepath.Split('.');
+            string suffix;
+            // Split always returns at least one element, so suffix is the text after the last
+            // dot, or the whole path if there is no dot.
+            if (temp.Length > 0)
+                suffix = temp[temp.Length - 1];
+            else
+                suffix = "obj";
+            string filename = Path.GetFileName(filepath);
+            // Assumes a three-letter extension plus the dot, which holds for .obj and .off.
+            objectName = filepath.Substring(0, filepath.Length - 4);
+            StreamReader sr = new StreamReader(filepath);
+            Mesh mesh = new Mesh(sr,suffix);
+            sr.Close();
+            MeshRecord rec = new MeshRecord(mesh);
+            rec.Filename = filepath;
+            //add to the meshview
+            meshView.meshes.Add(rec);
+            meshView.MeshRecord = rec;
+            
+            meshView.DividMeshIntoCompnents();
+               
+            AddTabObject(rec);
+            return mesh;
         }
 
         private void CreateIsolineSegmenter()
@@ -492,7 +497,8 @@ namespace FunctionalSubstructure
                 Bitmap image = new Bitmap(filepath);
                 images.Add(image);
                 //load the corresponding component graph
-                int gr_idx = filepath.LastIndexOf('\\');
+                // Mono lists the files as .\model_images\/name.png, so the last of either separator counts.
+                int gr_idx = Math.Max(filepath.LastIndexOf('\\'), filepath.LastIndexOf('/'));
                 int gr_ix2 = filepath.LastIndexOf('.');
                  
                 string id = filepath.Substring(gr_idx + 1, gr_ix2 - gr_idx - 1);
@@ -528,7 +534,7 @@ namespace FunctionalSubstructure
             foreach (ComponentGraph graph in _all_shapes)
             {
                 ComponentGraph graphinlist = graph;
-                graphinlist.GetExtraSymmetryTriplets();
+                graphinlist.GetSymmetryTriplets();
             }
         }
 
