@@ -41,6 +41,22 @@ namespace FunctionalSubstructure
         private ToolStripButton toolStripButton_3Synthesize;
         private ToolStripButton toolStripButtonPreviousModel;
         private ToolStripButton toolStripButtonNxtModel;
+        private ToolStripSeparator toolStripSeparator6;
+        private ToolStripButton toolStripButtonViewTool;
+        private ToolStripButton toolStripButtonPickTool;
+        private ToolStripButton toolStripButtonSmoothShading;
+        private ToolStripButton toolStripButtonSegmenter;
+        private ToolStripButton toolStripButtonPrevFP;
+        private ToolStripButton toolStripButtonNextFP;
+        private ToolStripButton toolStripButtonSegColor;
+        private ToolStripButton toolStripButtonSaveSeg;
+        private ToolStripButton toolStripButtonLoadSeg;
+        private ToolStripButton toolStripButtonSegment;
+        private ToolStripTextBox toolStripTextBoxSegments;
+        private ToolStripButton toolStripButtonMatch;
+        private PropertyGrid propertyGrid;
+        private IsolineSegmenter.Options isoOptions = new IsolineSegmenter.Options();
+        private StochasticMatching.Options matchOptions = new StochasticMatching.Options();
         private ComponentGraph[] _shape_triplet = null;
         private List<ComponentGraph> _all_shapes = new List<ComponentGraph>();
         private int _curr_shape_index = 0;
@@ -56,6 +72,8 @@ namespace FunctionalSubstructure
         public FormMain()
         {
             InitializeComponent();
+            corelatedbuttons.Add(toolStripButtonViewTool);
+            corelatedbuttons.Add(toolStripButtonPickTool);
         }
         public void SetMode(MeshView.EnumOperationMode mode)
         {
@@ -94,8 +112,15 @@ namespace FunctionalSubstructure
             SegProcess.Show();
         }
 
+        /// <summary>
+        /// Shows the record's segmenter, or before it is built the options it will be built with.
+        /// </summary>
         public void SetPropertyGridObject(MeshRecord rec)
         {
+            if (rec.IsoSegmenter != null)
+                propertyGrid.SelectedObject = rec.IsoSegmenter;
+            else
+                propertyGrid.SelectedObject = isoOptions;
         }
 
         public void AddTabObject(MeshRecord rec)
@@ -278,15 +303,19 @@ namespace FunctionalSubstructure
         private void toolStripButtonViewTool_Click(object sender, EventArgs e)
         {
             SetMode(MeshView.EnumOperationMode.Viewing);
+            toolStripButtonViewTool.Checked = true;
         }
 
         private void toolStripButtonPickTool_Click(object sender, EventArgs e)
         {
             SetMode(MeshView.EnumOperationMode.Sketching);
+            toolStripButtonPickTool.Checked = true;
         }
 
         private void toolStripButtonSmoothShading_Click(object sender, EventArgs e)
         {
+            meshView.SmoothShading = !meshView.SmoothShading;
+            toolStripButtonSmoothShading.Checked = meshView.SmoothShading;
         }
 
  
@@ -414,8 +443,21 @@ namespace FunctionalSubstructure
             return mesh;
         }
 
+        /// <summary>
+        /// Builds the segmenter of the current record with the options as they are now, and
+        /// hands it to the view to draw.
+        /// </summary>
         private void CreateIsolineSegmenter()
         {
+            MeshRecord rec = meshView.MeshRecord;
+            if (rec == null)
+                return;
+            if (rec.IsoSegmenter != null)
+                rec.AlgorithmObjects.Remove(rec.IsoSegmenter);
+            rec.IsoSegmenter = new IsolineSegmenter(rec.Mesh, isoOptions, (byte)rec.TabIndex);
+            rec.AlgorithmObjects.Add(rec.IsoSegmenter);
+            SetPropertyGridObject(rec);
+            meshView.Refresh();
         }
         private void CreateRandomWalkSegmenter()
         {
@@ -430,40 +472,99 @@ namespace FunctionalSubstructure
                 textBoxOutputText.AppendText(s);
         }
 
+        /// <summary>
+        /// Writes the series, and the second one when given, to the output box.
+        /// </summary>
         public void DisplayData(double[] data1, double[] data2, int index)
         {
+            OutputText("view " + index + ": " + string.Join(" ", data1), true);
+            if (data2 != null)
+                OutputText("view " + index + ": " + string.Join(" ", data2), true);
         }
         private void PrevFP_Click(object sender, EventArgs e)
         {
-
-
+            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null)
+                return;
+            meshView.MeshRecord.IsoSegmenter.PrevFP();
+            meshView.Refresh();
         }
         private void NextFP_Click(object sender, EventArgs e)
         {
-
-          
+            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null)
+                return;
+            meshView.MeshRecord.IsoSegmenter.NextFP();
+            meshView.Refresh();
         }
 
         private void RefreshSegColor_Click(object sender, EventArgs e)
         {
-           
+            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null)
+                return;
+            meshView.MeshRecord.IsoSegmenter.GetSegColor();
+            meshView.Refresh();
         }
         private void runSegmentation_Click(object sender, EventArgs e)
         {
         }
         private void saveSegmentation_Click(object sender, EventArgs e)
         {
+            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null)
+                return;
+            SaveFileDialog dlg = new SaveFileDialog();
+            dlg.FileName = "";
+            dlg.Filter = "Segmentation File (*.seg)|*.seg|All files (*.*)|*.*";
+            dlg.CheckFileExists = false;
+            if (dlg.ShowDialog(this) == DialogResult.OK)
+            {
+                StreamWriter sw = new StreamWriter(dlg.FileName);
+                meshView.MeshRecord.IsoSegmenter.SaveSegmentation(sw);
+                sw.Close();
+            }
         }
         private void loadSegmentation_Click(object sender, EventArgs e)
         {
+            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null)
+                return;
+            OpenFileDialog dlg = new OpenFileDialog();
+            dlg.FileName = "";
+            dlg.Filter = "Segmentation File (*.seg)|*.seg|All files (*.*)|*.*";
+            dlg.CheckFileExists = true;
+            if (dlg.ShowDialog(this) == DialogResult.OK)
+            {
+                StreamReader sr = new StreamReader(dlg.FileName);
+                meshView.MeshRecord.IsoSegmenter.LoadSegmentation(sr);
+                sr.Close();
+                meshView.Refresh();
+            }
         }
 
+        /// <summary>
+        /// Matches the segmenters of the first two open meshes with the options shown in the
+        /// grid, then shows the match's tables.
+        /// </summary>
         private void buttonMatch_Click(object sender, EventArgs e)
         {
+            if (meshView.meshes.Count < 2)
+                return;
+            IsolineSegmenter m1 = meshView.meshes[0].IsoSegmenter;
+            IsolineSegmenter m2 = meshView.meshes[1].IsoSegmenter;
+            if (m1 == null || m2 == null)
+                return;
+            propertyGrid.SelectedObject = matchOptions;
+            StochasticMatching match = new StochasticMatching(m1, m2, matchOptions);
+            meshView.Refresh();
+            List<double[][]> tables = new List<double[][]>();
+            if (match.DistMatrix != null)
+                tables.Add(match.DistMatrix);
+            if (match.votingtable != null)
+                tables.Add(match.votingtable);
+            if (tables.Count > 0)
+                new FormVoteTable(tables).Show(this);
         }
 
         private void runUpdateIsosegmentor_Click(object sender, EventArgs e)
         {
+            CreateIsolineSegmenter();
         }
 
         public void MakeThumnails(List<Image> images)
@@ -663,6 +764,20 @@ namespace FunctionalSubstructure
             this.toolStripButtonNxtModel = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator5 = new System.Windows.Forms.ToolStripSeparator();
             this.toolStripButtonShowHideEdges = new System.Windows.Forms.ToolStripButton();
+            this.toolStripSeparator6 = new System.Windows.Forms.ToolStripSeparator();
+            this.toolStripButtonViewTool = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonPickTool = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonSmoothShading = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonSegmenter = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonPrevFP = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonNextFP = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonSegColor = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonSaveSeg = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonLoadSeg = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButtonSegment = new System.Windows.Forms.ToolStripButton();
+            this.toolStripTextBoxSegments = new System.Windows.Forms.ToolStripTextBox();
+            this.toolStripButtonMatch = new System.Windows.Forms.ToolStripButton();
+            this.propertyGrid = new System.Windows.Forms.PropertyGrid();
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
             this.splitContainer2 = new System.Windows.Forms.SplitContainer();
             this.buttonShowHideDownPanel = new System.Windows.Forms.Button();
@@ -695,7 +810,20 @@ namespace FunctionalSubstructure
             this.toolStripButtonPreviousModel,
             this.toolStripButtonNxtModel,
             this.toolStripSeparator5,
-            this.toolStripButtonShowHideEdges});
+            this.toolStripButtonShowHideEdges,
+            this.toolStripSeparator6,
+            this.toolStripButtonViewTool,
+            this.toolStripButtonPickTool,
+            this.toolStripButtonSmoothShading,
+            this.toolStripButtonSegmenter,
+            this.toolStripButtonPrevFP,
+            this.toolStripButtonNextFP,
+            this.toolStripButtonSegColor,
+            this.toolStripButtonSaveSeg,
+            this.toolStripButtonLoadSeg,
+            this.toolStripButtonSegment,
+            this.toolStripTextBoxSegments,
+            this.toolStripButtonMatch});
             this.toolStrip1.Location = new System.Drawing.Point(0, 0);
             this.toolStrip1.Name = "toolStrip1";
             this.toolStrip1.Padding = new System.Windows.Forms.Padding(0, 0, 2, 0);
@@ -752,6 +880,106 @@ namespace FunctionalSubstructure
             this.toolStripButtonShowHideEdges.ToolTipText = "F5: Show/Hide Edges";
             this.toolStripButtonShowHideEdges.Click += new System.EventHandler(this.toolStripButtonShowHideEdges_Click);
             // 
+            // toolStripSeparator6
+            // 
+            this.toolStripSeparator6.Name = "toolStripSeparator6";
+            this.toolStripSeparator6.Size = new System.Drawing.Size(6, 55);
+            // 
+            // toolStripButtonViewTool
+            // 
+            this.toolStripButtonViewTool.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonViewTool.Name = "toolStripButtonViewTool";
+            this.toolStripButtonViewTool.Text = "View";
+            this.toolStripButtonViewTool.ToolTipText = "F2: Viewing mode";
+            this.toolStripButtonViewTool.Click += new System.EventHandler(this.toolStripButtonViewTool_Click);
+            // 
+            // toolStripButtonPickTool
+            // 
+            this.toolStripButtonPickTool.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonPickTool.Name = "toolStripButtonPickTool";
+            this.toolStripButtonPickTool.Text = "Sketch";
+            this.toolStripButtonPickTool.ToolTipText = "Sketching mode: draw a stroke across a symmetric shape";
+            this.toolStripButtonPickTool.Click += new System.EventHandler(this.toolStripButtonPickTool_Click);
+            // 
+            // toolStripButtonSmoothShading
+            // 
+            this.toolStripButtonSmoothShading.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonSmoothShading.Name = "toolStripButtonSmoothShading";
+            this.toolStripButtonSmoothShading.Text = "Smooth";
+            this.toolStripButtonSmoothShading.ToolTipText = "Smooth shading";
+            this.toolStripButtonSmoothShading.Click += new System.EventHandler(this.toolStripButtonSmoothShading_Click);
+            // 
+            // toolStripButtonSegmenter
+            // 
+            this.toolStripButtonSegmenter.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonSegmenter.Name = "toolStripButtonSegmenter";
+            this.toolStripButtonSegmenter.Text = "Segmenter";
+            this.toolStripButtonSegmenter.ToolTipText = "Build the isoline segmenter of the current mesh with the options in the grid";
+            this.toolStripButtonSegmenter.Click += new System.EventHandler(this.runUpdateIsosegmentor_Click);
+            // 
+            // toolStripButtonPrevFP
+            // 
+            this.toolStripButtonPrevFP.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonPrevFP.Name = "toolStripButtonPrevFP";
+            this.toolStripButtonPrevFP.Text = "Prev FP";
+            this.toolStripButtonPrevFP.ToolTipText = "Previous feature point";
+            this.toolStripButtonPrevFP.Click += new System.EventHandler(this.PrevFP_Click);
+            // 
+            // toolStripButtonNextFP
+            // 
+            this.toolStripButtonNextFP.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonNextFP.Name = "toolStripButtonNextFP";
+            this.toolStripButtonNextFP.Text = "Next FP";
+            this.toolStripButtonNextFP.ToolTipText = "Next feature point";
+            this.toolStripButtonNextFP.Click += new System.EventHandler(this.NextFP_Click);
+            // 
+            // toolStripButtonSegColor
+            // 
+            this.toolStripButtonSegColor.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonSegColor.Name = "toolStripButtonSegColor";
+            this.toolStripButtonSegColor.Text = "Colors";
+            this.toolStripButtonSegColor.ToolTipText = "Refresh the segment colors";
+            this.toolStripButtonSegColor.Click += new System.EventHandler(this.RefreshSegColor_Click);
+            // 
+            // toolStripButtonSaveSeg
+            // 
+            this.toolStripButtonSaveSeg.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonSaveSeg.Name = "toolStripButtonSaveSeg";
+            this.toolStripButtonSaveSeg.Text = "Save Seg";
+            this.toolStripButtonSaveSeg.ToolTipText = "Save the segmentation";
+            this.toolStripButtonSaveSeg.Click += new System.EventHandler(this.saveSegmentation_Click);
+            // 
+            // toolStripButtonLoadSeg
+            // 
+            this.toolStripButtonLoadSeg.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonLoadSeg.Name = "toolStripButtonLoadSeg";
+            this.toolStripButtonLoadSeg.Text = "Load Seg";
+            this.toolStripButtonLoadSeg.ToolTipText = "Load a segmentation";
+            this.toolStripButtonLoadSeg.Click += new System.EventHandler(this.loadSegmentation_Click);
+            // 
+            // toolStripButtonSegment
+            // 
+            this.toolStripButtonSegment.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonSegment.Name = "toolStripButtonSegment";
+            this.toolStripButtonSegment.Text = "Segment";
+            this.toolStripButtonSegment.ToolTipText = "Segment into the number of parts beside";
+            this.toolStripButtonSegment.Click += new System.EventHandler(this.runSegmentation_Click);
+            // 
+            // toolStripTextBoxSegments
+            // 
+            this.toolStripTextBoxSegments.Name = "toolStripTextBoxSegments";
+            this.toolStripTextBoxSegments.Size = new System.Drawing.Size(30, 55);
+            this.toolStripTextBoxSegments.Text = "2";
+            this.toolStripTextBoxSegments.ToolTipText = "Number of segments";
+            // 
+            // toolStripButtonMatch
+            // 
+            this.toolStripButtonMatch.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.toolStripButtonMatch.Name = "toolStripButtonMatch";
+            this.toolStripButtonMatch.Text = "Match";
+            this.toolStripButtonMatch.ToolTipText = "Match the first two meshes with the options in the grid";
+            this.toolStripButtonMatch.Click += new System.EventHandler(this.buttonMatch_Click);
+            // 
             // splitContainer1
             // 
             this.splitContainer1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
@@ -769,6 +997,7 @@ namespace FunctionalSubstructure
             // 
             this.splitContainer1.Panel2.BackColor = System.Drawing.SystemColors.Control;
             this.splitContainer1.Panel2.Controls.Add(this.flpThumbnails);
+            this.splitContainer1.Panel2.Controls.Add(this.propertyGrid);
             this.splitContainer1.Size = new System.Drawing.Size(1277, 707);
             this.splitContainer1.SplitterDistance = 877;
             this.splitContainer1.SplitterWidth = 6;
@@ -901,8 +1130,17 @@ namespace FunctionalSubstructure
             this.flpThumbnails.CurrentThumbnail = null;
             this.flpThumbnails.Location = new System.Drawing.Point(0, 0);
             this.flpThumbnails.Name = "flpThumbnails";
-            this.flpThumbnails.Size = new System.Drawing.Size(392, 680);
+            this.flpThumbnails.Size = new System.Drawing.Size(392, 380);
             this.flpThumbnails.TabIndex = 0;
+            // 
+            // propertyGrid
+            // 
+            this.propertyGrid.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
+            this.propertyGrid.Location = new System.Drawing.Point(0, 385);
+            this.propertyGrid.Name = "propertyGrid";
+            this.propertyGrid.Size = new System.Drawing.Size(392, 295);
+            this.propertyGrid.TabIndex = 1;
             // 
             // SegProcess
             // 
