@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("App")]
     public class SubstructureTests
     {
         static ComponentGraph Shape(string name)
@@ -24,9 +25,13 @@ namespace Tests
                 && p.x <= m.maxCoord.x + e && p.y <= m.maxCoord.y + e && p.z <= m.maxCoord.z + e;
         }
 
-        /// <summary>Each part taken from an anchor touches one of idl's parts at each of its slots.</summary>
+        /// <summary>
+        /// Each part taken from an anchor touches one of idl's parts at each of its slots, and the
+        /// new shape stands on idl's floor.
+        /// </summary>
         static void AssertSlotsTouch(List<CuboidMeshComponent> shape, ComponentGraph idl)
         {
+            Assert.Equal(idl.nodes.Min(n => n.pos.y - n.scale.y / 2), shape.Min(c => c.mesh.minCoord.y), 9);
             foreach (CuboidMeshComponent c in shape.Where(c => !idl.nodes.Contains(c.node)))
                 foreach (Slot s in c.node.contactSlots)
                 {
@@ -67,7 +72,7 @@ namespace Tests
         {
             ComponentGraph chair = Shape("chair");
             chair.GetSymmetryTriplets();
-            Assert.Equal(new[] { Functionality.supportive, Functionality.anti_supportive }, chair.symmtryTriplets.Select(t => t.functionality));
+            Assert.Equal(new[] { Functionality.supportive, Functionality.anti_supportive }, chair.symmtryTriplets.Select(t => t.functionality).ToArray());
             Assert.Equal(new[] { "leg_left", "leg_right", "seat" }, chair.symmtryTriplets[0].nodes.Select(n => n.name));
 
             // the table's two leg pairs merge into one triplet of supernodes, put first
@@ -118,8 +123,9 @@ namespace Tests
             Assert.Same(view.synthesizedCuboidMeshComponents[0], App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
             view.NextModel();
             Assert.Same(shape, App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
+            // stepping wraps at both ends
             view.NextModel();
-            view.PrevModel();
+            Assert.Same(view.synthesizedCuboidMeshComponents[0], App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
             view.PrevModel();
             Assert.Same(shape, App.Get<List<CuboidMeshComponent>>(view, "shownComponents"));
             view.Clear();
@@ -152,7 +158,7 @@ namespace Tests
                 MeshView.LoadSpatialGraphs(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes"));
             Assert.Equal(3, MeshView.spatialgraphs.Count);
             List<ComponentGraph> seen = new List<ComponentGraph>();
-            foreach (Keys key in new[] { Keys.D0, Keys.D0, Keys.D0, Keys.D0, Keys.D9 })
+            foreach (Keys key in new[] { Keys.D0, Keys.D0, Keys.D0, Keys.D0, Keys.D9, Keys.D9, Keys.D9 })
             {
                 App.Call(form, "FormMain_KeyDown", form, new KeyEventArgs(key));
                 List<CuboidMeshComponent> shown = App.Get<List<CuboidMeshComponent>>(form.GetMeshView(), "shownComponents");
@@ -160,24 +166,20 @@ namespace Tests
                 Assert.Equal(graph.nodes, shown.Select(c => c.node));
                 seen.Add(graph);
             }
-            // three steps show all three shapes, the fourth wraps round, D9 steps back
+            // three steps either way show all three shapes; the fourth D0 wraps round
             Assert.Equal(3, seen.Take(3).Distinct().Count());
             Assert.Same(seen[0], seen[3]);
-            Assert.Same(seen[3], seen[4]);
+            Assert.Equal(3, seen.Skip(4).Distinct().Count());
             form.GetMeshView().Clear();
         }
 
         [Fact]
         public void MeshIsSplitIntoItsPiecesAndPickedPiecesAreGrouped()
         {
+            App.CloseAll();
             MeshView view = App.Form.GetMeshView();
-            Mesh mesh;
-            using (StreamReader sr = new StreamReader(App.DataPath("pieces.obj")))
-                mesh = new Mesh(sr, false);
-            MeshRecord rec = new MeshRecord(mesh);
-            view.meshes.Add(rec);
-            view.MeshRecord = rec;
-            view.DividMeshIntoCompnents();
+            App.Call(App.Form, "LoadMesh", App.DataPath("pieces.obj"));
+            Mesh mesh = view.MeshRecord.Mesh;
             Assert.Equal(3, view.meshComponents.Count);
             foreach (MeshComponent c in view.meshComponents)
             {
@@ -188,16 +190,15 @@ namespace Tests
             }
             view.pickedComponents.Add(view.meshComponents[0]);
             view.pickedComponents.Add(view.meshComponents[2]);
-            view.GroupComponents();
+            App.Call(App.Form, "groupComponentsToolStripMenuItem_Click", null, null);
             Assert.Equal(2, view.meshComponents.Count);
             Assert.Empty(view.pickedComponents);
             MeshComponent merged = view.meshComponents[1];
-            Assert.Equal(new[] { 0, 1, 2, 3, 8, 9, 10, 11 }, merged.vertexIndex);
+            Assert.Equal(new[] { 0, 1, 2, 3, 8, 9, 10, 11 }, merged.vertexIndex.OrderBy(v => v));
             Assert.Equal(mesh.FaceIndex.Take(12).Concat(mesh.FaceIndex.Skip(24)), merged.faceIndex.Select(f => merged.vertexIndex[f]));
             for (int i = 0; i < merged.vertexPos.Length; i++)
                 Assert.Equal(mesh.VertexPos[merged.vertexIndex[i / 3] * 3 + i % 3], merged.vertexPos[i]);
-            view.meshes.Remove(rec);
-            view.MeshRecord = null;
+            App.CloseAll();
         }
     }
 }
