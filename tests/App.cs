@@ -9,6 +9,16 @@ namespace Tests
     /// The program's main window for tests, made once as Program.Main makes it and registered
     /// where Program.GetFormMain finds it; private handlers are called by name.
     /// </summary>
+    /// <summary>Disposes the main window after the tests that use it, before the runner unloads.</summary>
+    [Xunit.CollectionDefinition("App")]
+    public class AppCollection : Xunit.ICollectionFixture<AppCollection>, IDisposable
+    {
+        public void Dispose()
+        {
+            App.Form.Dispose();
+        }
+    }
+
     internal static class App
     {
         private static FormMain form = null;

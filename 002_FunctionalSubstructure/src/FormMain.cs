@@ -595,7 +595,8 @@ namespace FunctionalSubstructure
             int idx = 0;
             foreach (string filepath in filepaths)
             {
-                Bitmap image = new Bitmap(filepath);
+                // Read through File, which MONO_IOMAP serves; GDI+ opens the path itself and cannot.
+                Bitmap image = new Bitmap(new MemoryStream(File.ReadAllBytes(filepath)));
                 images.Add(image);
                 //load the corresponding component graph
                 // Mono lists the files as .\model_images\/name.png, so the last of either separator counts.
