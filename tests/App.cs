@@ -29,6 +29,7 @@ namespace Tests
             {
                 if (form == null)
                 {
+                    MeshView.LoadSpatialGraphs(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes"));
                     form = new FormMain();
                     typeof(Program).GetField("formMain", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, form);
                     form.CreateControl();

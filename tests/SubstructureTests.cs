@@ -151,11 +151,43 @@ namespace Tests
         }
 
         [Fact]
+        public void ThumbnailClicksRegisterShapesForSynthesis()
+        {
+            FormMain form = App.Form;
+            form.Show();
+            ThumbnailsSequence thumbnails = App.Get<ThumbnailsSequence>(form, "flpThumbnails");
+            TextBox output = App.Get<TextBox>(form, "textBoxOutputText");
+            Assert.Equal(3, thumbnails.Controls.Count);
+            Func<int, string> click = i =>
+            {
+                output.Text = "";
+                App.Call(thumbnails, "Thumbnail_Click", thumbnails.Controls[i], EventArgs.Empty);
+                return output.Text;
+            };
+            Func<string> synthesize = () =>
+            {
+                output.Text = "";
+                App.Call(form, "toolStripButton_3Synthesize_Click", null, null);
+                return output.Text;
+            };
+
+            Assert.Contains("selected object, index = 0", click(0));
+            Assert.Contains("please select at least 2", synthesize());
+            Assert.Contains("already in list", click(0));
+            click(2);
+            Assert.Contains("# mesh generated: 2", synthesize());
+            // the selection starts anew after a synthesis
+            Assert.Contains("index = 0", click(1));
+            click(0);
+            click(2);
+            Assert.Contains("# mesh generated: 6", synthesize());
+            form.GetMeshView().Clear();
+        }
+
+        [Fact]
         public void D0AndD9BrowseTheShippedShapes()
         {
             FormMain form = App.Form;
-            if (MeshView.spatialgraphs.Count == 0)
-                MeshView.LoadSpatialGraphs(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes"));
             Assert.Equal(3, MeshView.spatialgraphs.Count);
             List<ComponentGraph> seen = new List<ComponentGraph>();
             foreach (Keys key in new[] { Keys.D0, Keys.D0, Keys.D0, Keys.D0, Keys.D9, Keys.D9, Keys.D9 })
