@@ -6,6 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Matching the feature points of two meshes with each algorithm.</summary>
+    [Collection("App")]
     public class MatchingTests
     {
         private static List<FeaturePair> Match(string name1, string name2, StochasticMatching.Options.MatchingAlgorithm algo, out StochasticMatching sm)

@@ -9,6 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Segmentation into parts by cut rings, ring picking and the symmetry sketch.</summary>
+    [Collection("App")]
     public class SegmentationTests
     {
         /// <summary>Shows the segmenter's mesh in the main window's view, turned by rotation.</summary>
@@ -30,7 +31,6 @@ namespace Tests
         {
             view.CurrentMode = MeshView.EnumOperationMode.Viewing;
             view.MeshRecord = null;
-            App.Form.Hide();
         }
 
         /// <summary>Window position of a point in the view as drawn, in mouse coordinates (y down).</summary>

@@ -7,6 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>The segmenter in each of its algorithms, and its saved segmentation.</summary>
+    [Collection("App")]
     public class SegmenterTests
     {
         internal static IsolineSegmenter Build(string name, IsolineSegmenter.Algorithm algo)
