@@ -503,12 +503,23 @@ namespace FunctionalSubstructure
             meshView.MeshRecord.IsoSegmenter.GetSegColor();
             meshView.Refresh();
         }
+        /// <summary>
+        /// Segments the current mesh into the number of parts in the box beside the button.
+        /// </summary>
         private void runSegmentation_Click(object sender, EventArgs e)
         {
+            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null)
+                return;
+            int parts;
+            if (!int.TryParse(toolStripTextBoxSegments.Text, out parts))
+                return;
+            meshView.MeshRecord.IsoSegmenter.RunSegmentation(parts);
+            meshView.MeshRecord.IsoSegmenter.SetData();
+            meshView.Refresh();
         }
         private void saveSegmentation_Click(object sender, EventArgs e)
         {
-            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null)
+            if (meshView.MeshRecord == null || meshView.MeshRecord.IsoSegmenter == null || meshView.MeshRecord.IsoSegmenter.SegRegtionNum < 1)
                 return;
             SaveFileDialog dlg = new SaveFileDialog();
             dlg.FileName = "";
