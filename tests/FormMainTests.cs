@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using IsolineSegmentation;
 using MyGeometry;
@@ -101,6 +102,47 @@ namespace Tests
             Assert.Equal(MeshView.EnumOperationMode.Picking, view.CurrentMode);
             App.Call(form, "FormMain_KeyUp", null, new KeyEventArgs(Keys.F2));
             Assert.Equal(MeshView.EnumOperationMode.Viewing, view.CurrentMode);
+        }
+
+        [Fact]
+        public void SegmenterButtonsBuildSegmentAndMatchTheOpenMeshesAndDoNothingWithoutOne()
+        {
+            string[] handlers = { "runUpdateIsosegmentor_Click", "PrevFP_Click", "NextFP_Click", "RefreshSegColor_Click",
+                "saveSegmentation_Click", "loadSegmentation_Click", "runSegmentation_Click", "buttonMatch_Click" };
+            foreach (string h in handlers)
+                App.Call(form, h, null, null);
+            Assert.Empty(view.meshes);
+
+            PropertyGrid grid = App.Get<PropertyGrid>(form, "propertyGrid");
+            IsolineSegmenter.Options options = App.Get<IsolineSegmenter.Options>(form, "isoOptions");
+            options.Algo = IsolineSegmenter.Algorithm.ShapeCorrespondence;
+            MeshRecord first = Open("limbs.obj");
+            form.SetPropertyGridObject(first);
+            Assert.Same(options, grid.SelectedObject);
+            App.Call(form, "runUpdateIsosegmentor_Click", null, null);
+            Assert.NotNull(first.IsoSegmenter);
+            Assert.Contains(first.IsoSegmenter, first.AlgorithmObjects);
+            Assert.Same(first.IsoSegmenter, grid.SelectedObject);
+
+            App.Get<ToolStripTextBox>(form, "toolStripTextBoxSegments").Text = "3";
+            App.Call(form, "runSegmentation_Click", null, null);
+            Assert.Equal(3, first.IsoSegmenter.SegRegtionNum);
+
+            // a rebuild replaces the segmenter the view draws
+            IsolineSegmenter old = first.IsoSegmenter;
+            App.Call(form, "runUpdateIsosegmentor_Click", null, null);
+            Assert.DoesNotContain(old, first.AlgorithmObjects);
+
+            App.Call(form, "buttonMatch_Click", null, null);
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is FormVoteTable);
+            MeshRecord second = Open("limbs.obj");
+            App.Call(form, "runUpdateIsosegmentor_Click", null, null);
+            App.Call(form, "buttonMatch_Click", null, null);
+            Assert.Same(App.Get<StochasticMatching.Options>(form, "matchOptions"), grid.SelectedObject);
+            Assert.True(first.IsoSegmenter.showMatchedFeaturePoints && second.IsoSegmenter.showMatchedFeaturePoints);
+            Form table = Application.OpenForms.Cast<Form>().Single(f => f is FormVoteTable);
+            table.Close();
+            options.Algo = IsolineSegmenter.Algorithm.IntrinsicSymmetry;
         }
 
         private void LoadCamera(Matrix4d m)
