@@ -281,6 +281,8 @@ namespace MyGeometry
             ComputeFaceNormals();
             ComputeVertexNormals();
             ComputeDualPositions();
+            sdf = null;
+            faceOrder = null;
         }
 
         /// <summary>
@@ -374,26 +376,93 @@ namespace MyGeometry
             return result;
         }
 
+        // A bounding volume tree over the faces, built on the first ray cast: node k has the box
+        // boxMin[k]..boxMax[k] and either two children or a range of the face order.
+        private List<Vector3d> boxMin, boxMax;
+        private List<int> nodeLeft, nodeRight, nodeStart, nodeCount;
+        private int[] faceOrder;
+
+        private int BuildTree(int start, int count)
+        {
+            Vector3d lo = new Vector3d(double.MaxValue, double.MaxValue, double.MaxValue);
+            Vector3d hi = -lo;
+            for (int i = start; i < start + count; i++)
+                for (int k = 0; k < 3; k++)
+                {
+                    lo = Vector3d.Min(lo, Corner(faceOrder[i], k));
+                    hi = Vector3d.Max(hi, Corner(faceOrder[i], k));
+                }
+            int node = boxMin.Count;
+            boxMin.Add(lo); boxMax.Add(hi);
+            nodeLeft.Add(-1); nodeRight.Add(-1); nodeStart.Add(start); nodeCount.Add(count);
+            if (count > 4)
+            {
+                Vector3d d = hi - lo;
+                int axis = d.x > d.y ? (d.x > d.z ? 0 : 2) : (d.y > d.z ? 1 : 2);
+                Array.Sort(faceOrder, start, count, Comparer<int>.Create((a, b) => dualVertexPos[a * 3 + axis].CompareTo(dualVertexPos[b * 3 + axis])));
+                int half = count / 2;
+                int left = BuildTree(start, half);
+                int right = BuildTree(start + half, count - half);
+                nodeLeft[node] = left; nodeRight[node] = right;
+            }
+            return node;
+        }
+
         /// <summary>Distance along the ray to the nearest other face it hits, or -1.</summary>
         private double RayHit(Vector3d o, Vector3d d, int skip)
         {
-            double best = double.MaxValue;
-            for (int f = 0; f < faceCount; f++)
+            if (faceOrder == null)
             {
-                if (f == skip) continue;
-                Vector3d a = Corner(f, 0);
-                Vector3d e1 = Corner(f, 1) - a, e2 = Corner(f, 2) - a;
-                Vector3d p = d.Cross(e2);
-                double det = e1.Dot(p);
-                if (Math.Abs(det) < 1e-12) continue;
-                Vector3d s = o - a;
-                double bu = s.Dot(p) / det;
-                if (bu < 0 || bu > 1) continue;
-                Vector3d q = s.Cross(e1);
-                double bv = d.Dot(q) / det;
-                if (bv < 0 || bu + bv > 1) continue;
-                double t = e2.Dot(q) / det;
-                if (t > 1e-9 && t < best) best = t;
+                boxMin = new List<Vector3d>(); boxMax = new List<Vector3d>();
+                nodeLeft = new List<int>(); nodeRight = new List<int>(); nodeStart = new List<int>(); nodeCount = new List<int>();
+                faceOrder = new int[faceCount];
+                for (int f = 0; f < faceCount; f++) faceOrder[f] = f;
+                BuildTree(0, faceCount);
+            }
+            double best = double.MaxValue;
+            Stack<int> stack = new Stack<int>();
+            stack.Push(0);
+            while (stack.Count > 0)
+            {
+                int node = stack.Pop();
+                // slab test of the ray against the node's box, up to the best hit so far
+                double tmin = 0, tmax = best;
+                for (int k = 0; k < 3 && tmin <= tmax; k++)
+                {
+                    double t1 = (boxMin[node][k] - o[k]) / d[k], t2 = (boxMax[node][k] - o[k]) / d[k];
+                    if (d[k] == 0)
+                    {
+                        if (o[k] < boxMin[node][k] || o[k] > boxMax[node][k]) tmin = double.MaxValue;
+                        continue;
+                    }
+                    tmin = Math.Max(tmin, Math.Min(t1, t2));
+                    tmax = Math.Min(tmax, Math.Max(t1, t2));
+                }
+                if (tmin > tmax) continue;
+                if (nodeLeft[node] >= 0)
+                {
+                    stack.Push(nodeLeft[node]);
+                    stack.Push(nodeRight[node]);
+                    continue;
+                }
+                for (int i = nodeStart[node]; i < nodeStart[node] + nodeCount[node]; i++)
+                {
+                    int f = faceOrder[i];
+                    if (f == skip) continue;
+                    Vector3d a = Corner(f, 0);
+                    Vector3d e1 = Corner(f, 1) - a, e2 = Corner(f, 2) - a;
+                    Vector3d p = d.Cross(e2);
+                    double det = e1.Dot(p);
+                    if (Math.Abs(det) < 1e-12) continue;
+                    Vector3d s = o - a;
+                    double bu = s.Dot(p) / det;
+                    if (bu < 0 || bu > 1) continue;
+                    Vector3d q = s.Cross(e1);
+                    double bv = d.Dot(q) / det;
+                    if (bv < 0 || bu + bv > 1) continue;
+                    double t = e2.Dot(q) / det;
+                    if (t > 1e-9 && t < best) best = t;
+                }
             }
             return best == double.MaxValue ? -1 : best;
         }
