@@ -8,6 +8,7 @@ if ! dpkg -s $PKGS >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $PKGS >/dev/null
 fi
 dotnet build tests/Tests.csproj -nologo -v q
-RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+PACKAGES="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
+RUNNER="$PACKAGES/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 cd tests/bin/Debug/net48
 MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24" mono "$RUNNER" Tests.dll -parallel none -noshadow

@@ -573,6 +573,11 @@ namespace FunctionalSubstructure
                 new FormVoteTable(tables).Show(this);
         }
 
+        private void propertyGrid_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            meshView.Refresh();
+        }
+
         private void runUpdateIsosegmentor_Click(object sender, EventArgs e)
         {
             CreateIsolineSegmenter();
@@ -1153,6 +1158,7 @@ namespace FunctionalSubstructure
             this.propertyGrid.Name = "propertyGrid";
             this.propertyGrid.Size = new System.Drawing.Size(392, 295);
             this.propertyGrid.TabIndex = 1;
+            this.propertyGrid.PropertyValueChanged += new System.Windows.Forms.PropertyValueChangedEventHandler(this.propertyGrid_PropertyValueChanged);
             // 
             // SegProcess
             // 
