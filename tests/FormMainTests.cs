@@ -41,6 +41,8 @@ namespace Tests
             Assert.Equal(1, tetra.TabIndex);
             Assert.Same(tetra, tabs.SelectedTab.Tag);
             Assert.Equal(App.DataPath("tetra.off"), tabs.SelectedTab.Text);
+            // Mono leaves a page of no height where it was made, over the headers
+            Assert.True(tabs.SelectedTab.Height > 0);
 
             tabs.SelectedIndex = 0;
             Assert.Same(cube, view.MeshRecord);
@@ -96,6 +98,22 @@ namespace Tests
             bool before = view.ShowHiddenLine;
             App.Call(form, "toolStripButtonShowHideEdges_Click", null, null);
             Assert.NotEqual(before, view.ShowHiddenLine);
+            App.Call(form, "FormMain_KeyUp", null, new KeyEventArgs(Keys.F5));
+            Assert.Equal(before, view.ShowHiddenLine);
+
+            // keys typed into the grid or the parts box are no shortcuts
+            Control[] boxes = { App.Get<PropertyGrid>(form, "propertyGrid"), App.Get<ToolStripTextBox>(form, "toolStripTextBoxSegments").Control };
+            int index = App.Get<int>(form, "index");
+            foreach (Control box in boxes)
+            {
+                box.Focus();
+                App.Call(form, "FormMain_KeyDown", null, new KeyEventArgs(Keys.S));
+                App.Call(form, "FormMain_KeyDown", null, new KeyEventArgs(Keys.D0));
+                App.Call(form, "FormMain_KeyUp", null, new KeyEventArgs(Keys.F3));
+                Assert.Equal(MeshView.EnumOperationMode.Viewing, view.CurrentMode);
+                Assert.Equal(index, App.Get<int>(form, "index"));
+            }
+            view.Focus();
 
             KeyEventArgs f3 = new KeyEventArgs(Keys.F3);
             App.Call(form, "FormMain_KeyUp", null, f3);

@@ -96,6 +96,35 @@ namespace Tests
         }
 
         [Fact]
+        public void TrackballDragsThroughTheViewCentreTurnAboutTheViewAxes()
+        {
+            // a wide view: the sphere is centred on the view, its radius half the shorter side
+            Trackball ball = new Trackball(993, 487);
+            Vector2d centre = new Vector2d(496, 243);
+            Matrix4d[] drags = { Drag(ball, centre, new Vector2d(596, 243)), Drag(ball, centre, new Vector2d(496, 343)) };
+            Vector4d[] fixedAxes = { new Vector4d(0, 1, 0, 0), new Vector4d(1, 0, 0, 0) };
+            for (int i = 0; i < 2; i++)
+            {
+                Vector4d a = drags[i] * fixedAxes[i];
+                Assert.Equal(fixedAxes[i].x, a.x, 9);
+                Assert.Equal(fixedAxes[i].y, a.y, 9);
+                Assert.Equal(0, a.z, 9);
+                // a quarter of the radius turns by about a quarter radian
+                Vector4d z = drags[i] * new Vector4d(0, 0, 1, 0);
+                Assert.InRange(Math.Acos(z.z), 0.3, 0.5);
+            }
+        }
+
+        private static Matrix4d Drag(Trackball ball, Vector2d from, Vector2d to)
+        {
+            ball.Click(from, Trackball.MotionType.Rotation);
+            ball.Drag(to);
+            Matrix4d m = ball.GetMatrix();
+            ball.End();
+            return m;
+        }
+
+        [Fact]
         public void MatrixRulesTheCallersRelyOn()
         {
             // RotationMatrix turns counter-clockwise about its axis; ToArray is row by row.

@@ -210,6 +210,7 @@ namespace FunctionalSubstructure
 
         private void FormMain_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
+            if (IsTyping()) return;
             switch (e.KeyData)
             {
                 case Keys.F1:
@@ -224,6 +225,7 @@ namespace FunctionalSubstructure
                 case Keys.F4:
                     break;
                 case Keys.F5:
+                    toolStripButtonShowHideEdges_Click(sender, e);
                     break;
                 case Keys.F6:
                     break;
@@ -238,8 +240,15 @@ namespace FunctionalSubstructure
             }
         }
 
+        /// <summary>Keys typed into the property grid or the parts box only edit the text there.</summary>
+        private bool IsTyping()
+        {
+            return propertyGrid.ContainsFocus || toolStripTextBoxSegments.Focused;
+        }
+
         private void FormMain_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
+            if (IsTyping()) return;
             switch (e.KeyData)
             {
                 case Keys.S:
@@ -1133,7 +1142,7 @@ namespace FunctionalSubstructure
             this.tabControlMain.Margin = new System.Windows.Forms.Padding(4, 5, 4, 5);
             this.tabControlMain.Name = "tabControlMain";
             this.tabControlMain.SelectedIndex = 0;
-            this.tabControlMain.Size = new System.Drawing.Size(875, 30);
+            this.tabControlMain.Size = new System.Drawing.Size(875, 34);
             this.tabControlMain.TabIndex = 1;
             this.tabControlMain.SelectedIndexChanged += new System.EventHandler(this.tabControlMain_SelectedIndexChanged);
             // 

@@ -81,11 +81,11 @@ namespace MyGeometry
             }
         }
 
-        /// <summary>Window point (y up) onto the unit sphere, or its rim outside it.</summary>
+        /// <summary>Window point (y up) onto the unit sphere centred on the view, or its rim outside it.</summary>
         private Vector3d MapToSphere(Vector2d pt)
         {
-            double x = pt.x * adjustWidth - 1.0;
-            double y = pt.y * adjustHeight - 1.0;
+            double x = (pt.x - (w - 1.0) * 0.5) * adjustWidth;
+            double y = (pt.y - (h - 1.0) * 0.5) * adjustHeight;
             double len2 = x * x + y * y;
             if (len2 > 1.0)
             {
