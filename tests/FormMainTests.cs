@@ -123,6 +123,20 @@ namespace Tests
         }
 
         [Fact]
+        public void TheShortcutsWorkAsSoonAsTheWindowIsShown()
+        {
+            using (FunctionalSubstructure.FormMain shown = new FunctionalSubstructure.FormMain())
+            {
+                shown.Show();
+                Application.DoEvents();
+                MeshView own = shown.GetMeshView();
+                bool before = own.ShowHiddenLine;
+                App.Call(shown, "FormMain_KeyUp", null, new KeyEventArgs(Keys.F5));
+                Assert.NotEqual(before, own.ShowHiddenLine);
+            }
+        }
+
+        [Fact]
         public void SegmenterButtonsBuildSegmentAndMatchTheOpenMeshesAndDoNothingWithoutOne()
         {
             string[] handlers = { "runUpdateIsosegmentor_Click", "PrevFP_Click", "NextFP_Click", "RefreshSegColor_Click",

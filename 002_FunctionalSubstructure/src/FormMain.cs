@@ -663,6 +663,8 @@ namespace FunctionalSubstructure
                 ComponentGraph graphinlist = graph;
                 graphinlist.GetSymmetryTriplets();
             }
+            // The view, not the property grid, holds the focus at start, so the shortcuts work at once.
+            ActiveControl = meshView;
         }
 
         public void RegisterObject(int thumbIndex)
