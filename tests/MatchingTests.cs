@@ -39,5 +39,18 @@ namespace Tests
             Assert.Equal(6, pairs.Count);
             Assert.All(pairs, p => Assert.Equal(p.I.index, p.J.index));
         }
+
+        [Fact]
+        public void AntsOnToursShorterThanTheFeatureSetsKeepAFinitePheromone()
+        {
+            StochasticMatching sm;
+            Match("quadruped.obj", "quadruped_bent.obj", StochasticMatching.Options.MatchingAlgorithm.AntProbe, out sm);
+            // tours of three pairs: every step costs, even before the tour has three pairs to fit
+            var ants = new AntProbeSystem(App.Get<FeaturePair[]>(sm, "candidatePairs"),
+                App.Get<PairwiseDescriptor[,]>(sm, "pairDescriptor1"), App.Get<PairwiseDescriptor[,]>(sm, "pairDescriptor2"),
+                3, App.Get<double[,,,]>(sm, "pathDistMatrix"), App.Get<StochasticMatching.Options>(sm, "opt"));
+            Assert.All(App.Get<AntProbeSystem.City[]>(ants, "cities"), c => Assert.True(c.pheromone > 0 && !double.IsInfinity(c.pheromone)));
+            Assert.Equal(ants.bestMatches.Count, ants.bestMatches.Select(p => p.I.index).Distinct().Count());
+        }
     }
 }

@@ -76,6 +76,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ACoarseMeshWhosePartsAreAllTooSmallStaysOnePart()
+        {
+            IsolineSegmenter s = SegmenterTests.Build("waist.obj", IsolineSegmenter.Algorithm.ShapeCorrespondence);
+            // the ring at the waist leaves two parts of 16 faces, both dissolved as too small
+            Assert.True(System.Threading.Tasks.Task.Run(() => s.RunSegmentation(2)).Wait(TimeSpan.FromSeconds(60)));
+            Assert.Single(s.allFinalRings);
+            SegmenterTests.AssertLabelsCoverEveryFace(s, 1);
+        }
+
+        [Fact]
         public void ClickingACutRingInPickingModeRemovesItAndJoinsItsParts()
         {
             IsolineSegmenter s = SegmenterTests.Build("limbs.obj", IsolineSegmenter.Algorithm.ShapeCorrespondence);
@@ -114,6 +124,12 @@ namespace Tests
                 view.CurrentMode = MeshView.EnumOperationMode.Sketching;
                 System.Drawing.Point from = OnScreen(view, new Vector3d(-0.25, 0.05, 0));
                 System.Drawing.Point to = OnScreen(view, new Vector3d(0.25, 0.05, 0));
+                // a click without a drag is no stroke: it leaves the segmenter as it was
+                double[] votes = (double[])s.vertexVotes.Clone();
+                Mouse(view, "OnMouseDown", from);
+                Mouse(view, "OnMouseUp", from);
+                Assert.Equal(votes, s.vertexVotes);
+
                 Mouse(view, "OnMouseDown", from);
                 for (int x = from.X + 10; x < to.X; x += 10)
                     Mouse(view, "OnMouseMove", new System.Drawing.Point(x, from.Y));

@@ -38,8 +38,9 @@ namespace Tests
                 Assert.Equal(5, f.discriptor.Count);
                 foreach (PairwisePath p in f.discriptor)
                 {
+                    // each path runs from its feature point to its target
                     var ends = new[] { p.points[0].endingPointIndex, p.points[p.points.Count - 1].endingPointIndex };
-                    Assert.Equal(new[] { f.index, p.tar }.OrderBy(i => i), ends.OrderBy(i => i));
+                    Assert.Equal(new[] { f.index, p.tar }, ends);
                     Assert.True(p.points.Count > 2, "the path runs through the isolines' centres");
                 }
             }

@@ -350,7 +350,7 @@ namespace IsolineSegmentation
             Ant antTmp = ants[antIndex];
             City cityTmp = cities[cityIndex];
             antTmp.SetStartingCity(cityTmp);
-            for (int j = 0; j < maxProbeSteps; j++)
+            for (int j = 0; j < maxProbeSteps - 1; j++)
             {
                 FindNextPossibleCities(antTmp, false);
                 antTmp.ChooseNextNearestCity();
@@ -431,7 +431,7 @@ namespace IsolineSegmentation
                 int numClosetAnts = 0;
                 // An ant stops once no city passes the pruning. numOfVisitedCities then records
                 // the step at which it stopped.
-                for (int step = 0; step < maxProbeSteps; step++)
+                for (int step = 0; step < maxProbeSteps - 1; step++)
                 {
                     for (int j = 0; j < numofAnts; j++)
                     {
@@ -791,9 +791,9 @@ namespace IsolineSegmentation
 
                 var totalError = ctmp.nodeError + avgPathDiffRatio + midPointDist + Math.Exp(transformationLocalError);
 
-                // The local transformation error is the cost that ChooseNextCity and
-                // ChooseNextNearestCity add to the tour.
-                CityNode node = new CityNode(ctmp, transformationLocalError);
+                // The total error is the cost that ChooseNextCity and ChooseNextNearestCity add
+                // to the tour.
+                CityNode node = new CityNode(ctmp, totalError);
 
                 nodeList.Add(node);
             }

@@ -803,7 +803,7 @@ namespace IsolineSegmentation
 				pairDescriptors[j, i] = new PairwiseDescriptor(lines2.ToList(), geoDist, selfsym, vect);
 				pairDescriptors[j, i].pathRadius = radiusSeq2;
 				pairDescriptors[j, i].pathEntropy = entropySeq2;
-				pairWisePathes[j, i] = new PairwisePath(j, i, path);
+				pairWisePathes[i, j] = new PairwisePath(i, j, path);
 
 				var path2 = new List<GNode>();
 				int cnt = path.Count;
@@ -811,7 +811,7 @@ namespace IsolineSegmentation
 				{
 					path2.Add(path[(cnt - 1) - l]);
 				}
-				pairWisePathes[i, j] = new PairwisePath(i, j, path2);
+				pairWisePathes[j, i] = new PairwisePath(j, i, path2);
 
 
 			}
@@ -969,8 +969,11 @@ namespace IsolineSegmentation
 
 			// Gaussian width from the mean of the best normalized symmetry per point: a mean of
 			// 0.5 gives sigma 0.5, so a symmetry of 0.5 keeps exp(-0.5), about 0.61, of its
-			// weight.
+			// weight. When every best symmetry is 0, so are all of them, and any width keeps their
+			// full weight.
 			double sigma = 2 * mean_sym * mean_sym;
+			if (sigma == 0)
+				sigma = 1;
 			Program.OutputText("final pairs: " + featurePairs.Length, true);
 			Program.OutputText("mean symmetry:  " + mean_sym, true);
 			foreach (var pair in featurePairs)

@@ -698,7 +698,7 @@ namespace IsolineSegmentation
                     floodQueue.Enqueue(i);
                 }
             }
-            int forwardAdj, backwardAdj;
+            int forwardAdj, backwardAdj, stalled = 0;
             while (floodQueue.Count > 0)
             {
                 idx = floodQueue.Dequeue();
@@ -736,7 +736,14 @@ namespace IsolineSegmentation
                     }
                 }
                 else if (forwardAdj - backwardAdj == mesh.AdjFF[idx].Length * 2)
-                    floodQueue.Enqueue(idx);
+                {
+                    // After a whole round of the queue in which no face took a label, the faces
+                    // left form pieces with no labelled face: this one starts a label of its own.
+                    if (stalled++ < floodQueue.Count)
+                        floodQueue.Enqueue(idx);
+                    else
+                        color[idx] = cntColor++;
+                }
                 else
                 {
                     for (int j = 0; j < mesh.AdjFF[idx].Length; j++)
@@ -750,6 +757,8 @@ namespace IsolineSegmentation
                             break;
                         }
                 }
+                if (color[idx] != -1)
+                    stalled = 0;
             }
 
             // Compact renumbering: labels with no faces are dropped and the rest become

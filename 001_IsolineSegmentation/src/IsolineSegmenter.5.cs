@@ -1183,10 +1183,12 @@ namespace IsolineSegmentation
         #endregion
         #region PIPELINE
         /// <summary>
-        /// Always returns false, so caughtException stays false whatever happens inside.
+        /// Returns true when the extremities and their fields could not be computed, which sets
+        /// caughtException.
         /// </summary>
         private bool SegModel()
         {
+                bool failed = false;
                 BeginProcess();
                 DateTime dt1 = DateTime.Now; //开始计时相关
                 #region 预处理
@@ -1198,11 +1200,12 @@ namespace IsolineSegmentation
                 switch (options.Algo)
                 {
                     case Algorithm.ShapeCorrespondence:
-                        ObtainExtremitiesAndFields(); break;
+                        failed = ObtainExtremitiesAndFields(); break;
                     case Algorithm.SegmentationAndSkeleton:
                         Program.OutputText("---------------------------------------------------------", true);
                         Program.OutputText("Skeleton extraction part ...", true);
-                        ObtainExtremitiesAndFields();
+                        failed = ObtainExtremitiesAndFields();
+                        if (failed) break;
                         Program.OutputText("Compute nodes stability ...", true);
                         GetAllPaths();
                         GetAllNodes();
@@ -1242,6 +1245,7 @@ namespace IsolineSegmentation
                 Program.OutputText("time cost: " + ts3.TotalSeconds.ToString() + "s", true);
                 Program.OutputText("-----------------------------", true);
                 EndProcess();
+                if (failed) return true;
 
                 // Resets the current feature point only when points exist; if featurePoints was
                 // never set, this throws.

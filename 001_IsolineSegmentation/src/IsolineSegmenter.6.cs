@@ -298,6 +298,7 @@ namespace IsolineSegmentation
                 FaceIndex = right.FaceIndex;
                 P1 = right.P1;
                 P2 = right.P2;
+                length = right.length;
             }
         }
         /// <summary>
@@ -764,7 +765,7 @@ namespace IsolineSegmentation
                 pairDescriptors[j, i].pathRadius = reversedRadiusDist;
                 pairDescriptors[j, i].pathEntropy = reversedEntropyDist;
 
-                pairWisePathes[j, i] = new PairwisePath(j, i, shortestPath); 
+                pairWisePathes[i, j] = new PairwisePath(i, j, shortestPath); 
 
                 //computing reversed path
                 List<GNode> reversedShortestPath=new List<GNode>();
@@ -774,7 +775,7 @@ namespace IsolineSegmentation
                     reversedShortestPath.Add(shortestPath[shortestPathLength - 1 - ind]);
                 }
 
-                pairWisePathes[i, j] = new PairwisePath(i, j, reversedShortestPath);
+                pairWisePathes[j, i] = new PairwisePath(j, i, reversedShortestPath);
 
                 
                 }
@@ -816,7 +817,7 @@ namespace IsolineSegmentation
             Vector3d pos2 = new Vector3d(mesh.VertexPos, featurePoints[featureIndexJ] * 3);
             Vector3d prepoint = pos1;
             // If no leg up to the last centroid passes half the length, or there are no isolines,
-            // midpt stays at extremity J.
+            // midpt lies on the final leg to extremity J.
             midpt = pos2;
             path = new List<GNode>();
             GNode endpoint = new GNode(null, pos1, 0.0);
@@ -854,6 +855,8 @@ namespace IsolineSegmentation
                 }
                 prepoint = l.centroid;
             }
+            if (passedLength <= halfLength && distance > passedLength)
+                midpt = ((halfLength - passedLength) * pos2 + (distance - halfLength) * prepoint) / (distance - passedLength);
 
             return distance;
         }

@@ -282,7 +282,7 @@ namespace IsolineSegmentation {
 					}
 
 					bool flag = false;
-					int threshold = p2.Count / 3;
+					int threshold = Math.Max(1, p2.Count / 3);
 					int count = 0;
 					foreach (GNode node in p2) {
 						if (node.neighbors != null) {

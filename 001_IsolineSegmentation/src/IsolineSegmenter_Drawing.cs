@@ -304,9 +304,10 @@ namespace IsolineSegmentation
             // both old and new sets is added and then removed, so it keeps exactly one constraint.
             if (!sparseSolver.UpdateFactorization(true))
             {
-                // A failed update is only logged; the solve below still runs on whatever
-                // factorization remains.
+                // A failed update leaves the old constraints in the factorization, so the field
+                // is solved afresh for the new sets, which also become the previous ones.
                 Program.OutputText("fail to update factorization ...\n", true);
+                return ComputeHarmonic_Cholmod(source, sink);
             }
 
 
@@ -733,6 +734,8 @@ namespace IsolineSegmentation
         private void DrawFeaturePointsIndex()
         {
             Mesh _mesh = mesh;
+            if (featurePoints == null)
+                return;
 
             double[] data = mesh.VertexPos;
             double[] normal = mesh.VertexNormal;

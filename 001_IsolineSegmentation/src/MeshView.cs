@@ -43,6 +43,9 @@ namespace IsolineSegmentation
         [DllImport("GDI32.DLL")]
         public static extern IntPtr SelectObject([In] IntPtr hDC, [In] IntPtr font);
 
+        [DllImport("GDI32.DLL")]
+        public static extern bool DeleteObject([In] IntPtr hObject);
+
         bool initFont = false;
 
         public uint fontBase = 0;
@@ -64,6 +67,8 @@ namespace IsolineSegmentation
             bool b = wglUseFontBitmaps(hDC, 0, 128, fontBase);
 
             SelectObject(hDC, hFontOld);
+            DeleteObject(h);
+            font.Dispose();
             pe.Graphics.ReleaseHdc(hDC);
 
             if (b == false) throw new Exception();
@@ -398,11 +403,12 @@ namespace IsolineSegmentation
                     if ((MouseButtons)e.Button == MouseButtons.Left)
                     {
                         // Vertices are found first, then the two fronts; both read the same
-                        // projector, and the segmenter is fed only if one exists.
+                        // projector, and the segmenter is fed only if one exists and the stroke
+                        // has the two points that fronts are built from.
                         GetMeshPointsFromStroke();
                         GetFrontsFromStroke();
 
-                        if (this.MeshRecord.IsoSegmenter != null)
+                        if (this.MeshRecord.IsoSegmenter != null && screenStrokePoints.Count > 1)
                         {
                             this.MeshRecord.IsoSegmenter.GetVrtOnStroke(currStrokePoints);
                             this.MeshRecord.IsoSegmenter.ApplyPropagation(front1, front2);
@@ -637,7 +643,7 @@ namespace IsolineSegmentation
         public void GetFrontsFromStroke()
         {
             // A stroke of one point has no direction, so no fronts are built and front1 and front2
-            // keep their values from the previous stroke.
+            // keep their values from the previous stroke; OnMouseUp then leaves the segmenter be.
             if (screenStrokePoints.Count < 2) return;
             ObtainGLProjector();
             OpenGLProjector p = glProjector;
@@ -1382,7 +1388,7 @@ namespace IsolineSegmentation
             Gl.glMatrixMode(Gl.GL_MODELVIEW);
             Gl.glPushMatrix();
             Gl.glLoadIdentity();
-            Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_LINES);
+            Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_LINE);
             Gl.glDisable(Gl.GL_CULL_FACE);
             Gl.glDisable(Gl.GL_DEPTH_TEST);
             Gl.glColor3ub(c.R, c.G, c.B);

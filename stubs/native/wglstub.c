@@ -1,7 +1,8 @@
 /* Native stand-in for the Windows-only calls MeshView makes (for Mono/X11, mapped in by
  * FunctionalSubstructure.exe.config): opengl32 wglUseFontBitmaps builds the glyph display
  * lists from an X core font with glXUseXFont on the current GLX context (the HDC and the
- * selected HFONT are ignored); GDI32 SelectObject does nothing.
+ * selected HFONT are ignored); GDI32 SelectObject and DeleteObject do nothing (under Mono the
+ * font handle belongs to its Font, which frees it).
  * Build: gcc -shared -fPIC -O2 -o libwglstub.so wglstub.c -lGL -lX11 */
 #include <X11/Xlib.h>
 #include <GL/gl.h>
@@ -46,4 +47,10 @@ void *SelectObject(void *hdc, void *obj)
 {
     (void)hdc;
     return obj;
+}
+
+int DeleteObject(void *obj)
+{
+    (void)obj;
+    return 1;
 }
