@@ -18,6 +18,25 @@ namespace Tests
             return ComponentGraph.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes", name + ".graph"));
         }
 
+        /// <summary>A shipped shape's graph with more lines; written beside shapes/, so its parts are still found.</summary>
+        static ComponentGraph Shape(string name, params string[] more)
+        {
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + "_more.graph");
+            File.WriteAllLines(file, File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes", name + ".graph"))
+                .Select(l => l.Replace(" " + name + "_", " shapes/" + name + "_")).Concat(more));
+            return ComponentGraph.Load(file);
+        }
+
+        /// <summary>The table with a shelf at y -0.3 held by all four legs.</summary>
+        static ComponentGraph TableWithShelf()
+        {
+            ComponentGraph table = Shape("table", "node 5 shelf shapes/table_top.obj 0 -0.3 0 0.8 0.05 0.5 false",
+                "edge 1 5 Underneath false", "edge 2 5 Underneath false", "edge 3 5 Underneath false", "edge 4 5 Underneath false",
+                "slot 1 5 4 -0.35 -0.3 0.2", "slot 2 5 5 0.35 -0.3 0.2", "slot 3 5 6 -0.35 -0.3 -0.2", "slot 4 5 7 0.35 -0.3 -0.2");
+            table.GetSymmetryTriplets();
+            return table;
+        }
+
         static bool Inside(Vector3d p, Mesh m)
         {
             double e = 1e-9;
@@ -91,6 +110,24 @@ namespace Tests
             Slot superslot = left.contactSlots.Single();
             Assert.Same(table.nodes[0], superslot.end);
             Assert.Equal(8, superslot.contactPoints.Count);
+        }
+
+        [Fact]
+        public void BothLegPairsMergeOnTheTopAndOnTheShelf()
+        {
+            ComponentGraph table = TableWithShelf();
+            Assert.Equal(6, table.symmtryTriplets.Count);
+            Assert.Equal(new[] { "shelf", "top" }, table.symmtryTriplets.Take(2).Select(t => t.nodes[2].name));
+        }
+
+        [Fact]
+        public void ASuperslotPoolsOnlyTheContactsWithItsOwnNeighbour()
+        {
+            ComponentGraph table = TableWithShelf();
+            ComponentGraphNode left = table.symmtryTriplets[0].nodes[0];
+            Assert.Equal(2, left.contactSlots.Count);
+            foreach (Slot s in left.contactSlots)
+                Assert.Equal(s.end.name == "top" ? 0.025 : -0.3, s.center.y, 9);
         }
 
         [Fact]

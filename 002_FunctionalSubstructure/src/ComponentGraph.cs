@@ -171,7 +171,8 @@ namespace FunctionalSubstructure
 
             // Supernodes are rebuilt from scratch on every call.
             this.supernodes = new List<ComponentGraphNode>();
-            var triplets = this.symmtryTriplets;
+            // A copy, as each merge puts its triplet at the front of symmtryTriplets.
+            var triplets = new List<SymmetryTriplet>(this.symmtryTriplets);
             int n = triplets.Count;
 
             // Every unordered pair of the triplets found so far is tried once.
@@ -227,14 +228,14 @@ namespace FunctionalSubstructure
             foreach(var thisslot in n10.contactSlots)
             {
                 var slot = thisslot;
-                // Only slots already stamped with this role by the triplet constructor join the
-                // superslot.
-                if (slot.symmetrySupport != newfunc)
+                // Only slots with the shared neighbour, already stamped with this role by the
+                // triplet constructor, join the superslot.
+                if (slot.symmetrySupport != newfunc || (slot.start != n2c && slot.end != n2c))
                     continue;
                 Slot otherslot = null;
                 foreach (var s in n20.contactSlots)
                 {
-                    if (slot.symmetrySupport == s.symmetrySupport)
+                    if (slot.symmetrySupport == s.symmetrySupport && (s.start == n2c || s.end == n2c))
                     {
                         otherslot = s;
                         break;
@@ -256,12 +257,12 @@ namespace FunctionalSubstructure
             foreach (var thisslot in n11.contactSlots)
             {
                 var slot = thisslot;
-                if (slot.symmetrySupport != newfunc)
+                if (slot.symmetrySupport != newfunc || (slot.start != n2c && slot.end != n2c))
                     continue;
                 Slot otherslot = null;
                 foreach (var s in n21.contactSlots)
                 {
-                    if (slot.symmetrySupport == s.symmetrySupport)
+                    if (slot.symmetrySupport == s.symmetrySupport && (s.start == n2c || s.end == n2c))
                     {
                         otherslot = s;
                         break;
@@ -296,7 +297,7 @@ namespace FunctionalSubstructure
                 supernodes.Add(s1);
 
             var trip = new SymmetryTriplet(s0, s1, n2c, t1.functionality);
-            trip.isgroundtouching = t1.isgroundtouching;
+            trip.isgroundtouching = t1.isgroundtouching || t2.isgroundtouching;
             trip.topple = false;
             trip.kidsTriplets = new List<SymmetryTriplet>();
             trip.kidsTriplets.Add(t1); trip.kidsTriplets.Add(t2);
@@ -307,9 +308,8 @@ namespace FunctionalSubstructure
                     node.functionalities = new List<Functionality>();
                 node.functionalities.Add(trip.functionality);
             }
-            // The merged triplet goes to the front of the list; the caller's loop bound n was
-            // taken before merging, so merged triplets are not compared again in the same pass,
-            // while the indices i and j move to later items.
+            // The merged triplet goes to the front of the list; the caller loops over a copy taken
+            // before merging, so merged triplets are not compared again in the same pass.
             symmtryTriplets.Insert(0, trip);
         }
 
