@@ -131,6 +131,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ANodeKeepsTheRolesOfAllItsTriplets()
+        {
+            ComponentGraph chair = Shape("chair", "edge 4 1 Contact false", "edge 5 1 Contact false");
+            chair.GetSymmetryTriplets();
+            chair.ComputeNodeFunctionalities();
+            Assert.Equal(new[] { Functionality.anti_supportive, Functionality.contacting }, chair.nodes[4].functionalities.ToArray());
+        }
+
+        [Fact]
         public void SynthesisOnTwoShapesReplacesLegsSoThatTheyMeetTheSeatAndStepsThroughResults()
         {
             MeshView view = App.Form.GetMeshView();

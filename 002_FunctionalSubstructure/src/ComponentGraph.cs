@@ -321,10 +321,10 @@ namespace FunctionalSubstructure
 				foreach (var n in s.nodes)
 				{
 					var node = n;
-					// The list is recreated for every triplet a node is in, so at the end of this
-					// loop a node holds only the role of its last triplet; the pair loop below
-					// adds the others.
-					node.functionalities = new List<Functionality>();
+					// The list is made once, so a node keeps the roles of all its triplets and those
+					// its merges gave it; the pair loop below adds those of incompatible pairs.
+					if (node.functionalities == null)
+						node.functionalities = new List<Functionality>();
 					node.AddFunctionality(s.functionality);
 				}
 			}
