@@ -37,6 +37,15 @@ namespace Tests
             return table;
         }
 
+        /// <summary>A unit square at height z, with its 2D corners and their 3D places.</summary>
+        static Polygon Square(double z)
+        {
+            double[] xs = { 0, 1, 1, 0 }, ys = { 0, 0, 1, 1 };
+            Polygon square = new Polygon(Enumerable.Range(0, 4).Select(i => new Point2(new Vector2d(xs[i], ys[i] + z))).ToList());
+            square.points3.AddRange(Enumerable.Range(0, 4).Select(i => new Point3(new Vector3d(xs[i], ys[i], z))));
+            return square;
+        }
+
         static bool Inside(Vector3d p, Mesh m)
         {
             double e = 1e-9;
@@ -137,6 +146,36 @@ namespace Tests
             chair.GetSymmetryTriplets();
             chair.ComputeNodeFunctionalities();
             Assert.Equal(new[] { Functionality.anti_supportive, Functionality.contacting }, chair.nodes[4].functionalities.ToArray());
+        }
+
+        [Fact]
+        public void APolygonCloneHasItsOwnCornersAndEdges()
+        {
+            Polygon square = Square(0);
+            Polygon copy = (Polygon)square.Clone();
+            Assert.Equal(4, copy.linesegments.Count);
+            Assert.Equal(square.points[1].pos, copy.linesegments[0].v.pos);
+            Assert.Equal(square.points3[1].pos, copy.linesegments[0].v3.pos);
+        }
+
+        [Fact]
+        public void AProxyFromCornerListsClonesOntoItsOwnCorners()
+        {
+            Polygon bot = Square(0), top = Square(1);
+            PolyProxy box = new PolyProxy(bot.points.Concat(top.points).ToList(), bot.points3.Concat(top.points3).ToList());
+            PolyProxy copy = (PolyProxy)box.Clone();
+            for (int f = 0; f < 6; f++)
+                for (int j = 0; j < 4; j++)
+                {
+                    Assert.Equal(box.polygons[f].points3[j].pos, copy.polygons[f].points3[j].pos);
+                    Assert.Contains(copy.polygons[f].points3[j], copy.points3);
+                }
+        }
+
+        [Fact]
+        public void AProxyFromTwoOutlinesHasOneFacePerSide()
+        {
+            Assert.Equal(6, PolyProxy.MakePolyProxy(Square(0), Square(1)).polygons.Count);
         }
 
         [Fact]

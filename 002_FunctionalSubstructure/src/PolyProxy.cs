@@ -284,6 +284,11 @@ namespace FunctionalSubstructure
             {
                 pts.index = i++;
             }
+            i = 0;
+            foreach (Point3 pts in points3)
+            {
+                pts.index = i++;
+            }
         }
 
        
@@ -727,6 +732,8 @@ namespace FunctionalSubstructure
             }
 
             PolyProxy pxrst = new PolyProxy(germ, germ3);
+            // The constructor's faces are replaced by the ones below.
+            pxrst.polygons.Clear();
             pxrst.AddPolygon(bot);
             pxrst.AddPolygon(top);
 

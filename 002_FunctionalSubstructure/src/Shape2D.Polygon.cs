@@ -195,7 +195,7 @@ namespace FunctionalSubstructure
             {
                 pts.Add(pt.Clone() as Point3);
             }
-            Polygon poly = new Polygon();
+            Polygon poly = points == null ? new Polygon() : new Polygon(points.Select(pt => pt.Clone() as Point2).ToList());
             poly.points3 = pts;
             poly.normal = normal;
             poly.textureindex = textureindex;
