@@ -179,6 +179,17 @@ namespace Tests
         }
 
         [Fact]
+        public void MovingAHandleMovesItsRotationCircle()
+        {
+            RigidTransMetaphor handle = new RigidTransMetaphor(new Vector3d());
+            RotationMetaphor turn = new RotationMetaphor(new Vector3d(), new Vector3d(0, 0, 1), 1, 4);
+            handle.AddMetaphor(turn);
+            handle.Translate(new Vector3d(2, 0, 0));
+            handle.TranslateUpdate();
+            Assert.Equal(new Vector3d(3, 0, 0), turn.points[0]);
+        }
+
+        [Fact]
         public void SynthesisOnTwoShapesReplacesLegsSoThatTheyMeetTheSeatAndStepsThroughResults()
         {
             MeshView view = App.Form.GetMeshView();

@@ -184,13 +184,13 @@ namespace FunctionalSubstructure
             foreach (TranslationMetaphor tm in this.transmetaphors)
             {
                 tm.center.UpdateOldPos();
-                tm.start.pos = tm.center.pos;
+                tm.start = new Point3(tm.center.pos);
                 tm.Update();
             }
             foreach (RotationMetaphor tm in this.rotatmetaphors)
             {
                 tm.center.UpdateOldPos();
-                tm.start.pos = tm.center.pos;
+                tm.start = new Point3(tm.center.pos);
                 tm.Compute();
             }
         }
