@@ -281,6 +281,32 @@ namespace Tests
         }
 
         [Fact]
+        public void AnImageWithNoShapeGetsNoThumbnail()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "thumbnails");
+            string images = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "model_images");
+            Directory.CreateDirectory(Path.Combine(dir, "model_images"));
+            foreach (string name in new[] { "chair", "none", "table" })
+                File.Copy(Path.Combine(images, name == "none" ? "stool.png" : name + ".png"), Path.Combine(dir, "model_images", name + ".png"), true);
+            Assert.NotNull(App.Form); // which loads the shipped shapes
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                using (FormMain shown = new FormMain())
+                {
+                    App.Call(shown, "FormMain_Load", shown, EventArgs.Empty);
+                    Assert.Equal(2, App.Get<List<ComponentGraph>>(shown, "_all_shapes").Count);
+                    Assert.Equal(2, App.Get<ThumbnailsSequence>(shown, "flpThumbnails").Controls.Count);
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+        }
+
+        [Fact]
         public void D0AndD9BrowseTheShippedShapes()
         {
             FormMain form = App.Form;

@@ -614,7 +614,7 @@ namespace FunctionalSubstructure
         private void FormMain_Load(object sender, EventArgs e)
         {
             string imagedir = ".\\model_images\\";
-            string[] filepaths = Directory.GetFiles(imagedir, "*.png");
+            string[] filepaths = Directory.Exists(imagedir) ? Directory.GetFiles(imagedir, "*.png") : new string[0];
 
             List<Image> images = new List<Image>();
             int idx = 0;
@@ -622,7 +622,6 @@ namespace FunctionalSubstructure
             {
                 // Read through File, which MONO_IOMAP serves; GDI+ opens the path itself and cannot.
                 Bitmap image = new Bitmap(new MemoryStream(File.ReadAllBytes(filepath)));
-                images.Add(image);
                 //load the corresponding component graph
                 // Mono lists the files as .\model_images\/name.png, so the last of either separator counts.
                 int gr_idx = Math.Max(filepath.LastIndexOf('\\'), filepath.LastIndexOf('/'));
@@ -643,6 +642,8 @@ namespace FunctionalSubstructure
 
                     if (gs_name.ToLower() == id.ToLower())
                     {
+                        // Only an image with a shape gets a thumbnail, so thumbnail i shows shape i.
+                        images.Add(image);
                         _all_shapes.Add(graphinlist);
                         break;
                     }
