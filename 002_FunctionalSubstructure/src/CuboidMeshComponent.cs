@@ -45,9 +45,9 @@ namespace FunctionalSubstructure
         /// </summary>
         public CuboidMeshComponent(ComponentGraphNode node, string meshfile)
         {
-            StreamReader sr = new StreamReader(meshfile);
-            MyGeometry.Mesh mesh = new MyGeometry.Mesh(sr, false);
-            sr.Close();
+            MyGeometry.Mesh mesh;
+            using (StreamReader sr = new StreamReader(meshfile))
+                mesh = new MyGeometry.Mesh(sr, false);
             this.mesh = mesh;
             this.node = node;
             this.node.cuboidMeshComponent = this;

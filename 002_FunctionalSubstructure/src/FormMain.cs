@@ -170,10 +170,9 @@ namespace FunctionalSubstructure
                string suffix = filepath.Substring(filepath.Length - 4, 4);
                string filename = Path.GetFileName(filepath);
 
-               StreamWriter sr = new StreamWriter(filepath);
-               if (suffix.Equals(".cam"))// save .cam file
-                   meshView.SaveTransformationMatrix(sr);
-               sr.Close();
+               using (StreamWriter sr = new StreamWriter(filepath))
+                   if (suffix.Equals(".cam"))// save .cam file
+                       meshView.SaveTransformationMatrix(sr);
                meshView.Refresh();
 
            }
@@ -195,10 +194,9 @@ namespace FunctionalSubstructure
                 string suffix = filepath.Substring(filepath.Length - 4, 4);
                 string filename = Path.GetFileName(filepath);
 
-                StreamReader sr = new StreamReader(filepath);
-                if (suffix.Equals(".cam"))// load .cam file
-                    meshView.LoadTransformationMatrix(sr);
-                sr.Close();
+                using (StreamReader sr = new StreamReader(filepath))
+                    if (suffix.Equals(".cam"))// load .cam file
+                        meshView.LoadTransformationMatrix(sr);
                 meshView.Refresh();
 
             }
@@ -437,9 +435,9 @@ namespace FunctionalSubstructure
             string filename = Path.GetFileName(filepath);
             // Assumes a three-letter extension plus the dot, which holds for .obj and .off.
             objectName = filepath.Substring(0, filepath.Length - 4);
-            StreamReader sr = new StreamReader(filepath);
-            Mesh mesh = new Mesh(sr,suffix);
-            sr.Close();
+            Mesh mesh;
+            using (StreamReader sr = new StreamReader(filepath))
+                mesh = new Mesh(sr,suffix);
             MeshRecord rec = new MeshRecord(mesh);
             rec.Filename = filepath;
             //add to the meshview
