@@ -18,6 +18,34 @@ namespace Tests
             return ComponentGraph.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes", name + ".graph"));
         }
 
+        /// <summary>A shipped shape's graph with more lines; written beside shapes/, so its parts are still found.</summary>
+        static ComponentGraph Shape(string name, params string[] more)
+        {
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + "_more.graph");
+            File.WriteAllLines(file, File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shapes", name + ".graph"))
+                .Select(l => l.Replace(" " + name + "_", " shapes/" + name + "_")).Concat(more));
+            return ComponentGraph.Load(file);
+        }
+
+        /// <summary>The table with a shelf at y -0.3 held by all four legs.</summary>
+        static ComponentGraph TableWithShelf()
+        {
+            ComponentGraph table = Shape("table", "node 5 shelf shapes/table_top.obj 0 -0.3 0 0.8 0.05 0.5 false",
+                "edge 1 5 Underneath false", "edge 2 5 Underneath false", "edge 3 5 Underneath false", "edge 4 5 Underneath false",
+                "slot 1 5 4 -0.35 -0.3 0.2", "slot 2 5 5 0.35 -0.3 0.2", "slot 3 5 6 -0.35 -0.3 -0.2", "slot 4 5 7 0.35 -0.3 -0.2");
+            table.GetSymmetryTriplets();
+            return table;
+        }
+
+        /// <summary>A unit square at height z, with its 2D corners and their 3D places.</summary>
+        static Polygon Square(double z)
+        {
+            double[] xs = { 0, 1, 1, 0 }, ys = { 0, 0, 1, 1 };
+            Polygon square = new Polygon(Enumerable.Range(0, 4).Select(i => new Point2(new Vector2d(xs[i], ys[i] + z))).ToList());
+            square.points3.AddRange(Enumerable.Range(0, 4).Select(i => new Point3(new Vector3d(xs[i], ys[i], z))));
+            return square;
+        }
+
         static bool Inside(Vector3d p, Mesh m)
         {
             double e = 1e-9;
@@ -91,6 +119,74 @@ namespace Tests
             Slot superslot = left.contactSlots.Single();
             Assert.Same(table.nodes[0], superslot.end);
             Assert.Equal(8, superslot.contactPoints.Count);
+        }
+
+        [Fact]
+        public void BothLegPairsMergeOnTheTopAndOnTheShelf()
+        {
+            ComponentGraph table = TableWithShelf();
+            Assert.Equal(6, table.symmtryTriplets.Count);
+            Assert.Equal(new[] { "shelf", "top" }, table.symmtryTriplets.Take(2).Select(t => t.nodes[2].name));
+        }
+
+        [Fact]
+        public void ASuperslotPoolsOnlyTheContactsWithItsOwnNeighbour()
+        {
+            ComponentGraph table = TableWithShelf();
+            ComponentGraphNode left = table.symmtryTriplets[0].nodes[0];
+            Assert.Equal(2, left.contactSlots.Count);
+            foreach (Slot s in left.contactSlots)
+                Assert.Equal(s.end.name == "top" ? 0.025 : -0.3, s.center.y, 9);
+        }
+
+        [Fact]
+        public void ANodeKeepsTheRolesOfAllItsTriplets()
+        {
+            ComponentGraph chair = Shape("chair", "edge 4 1 Contact false", "edge 5 1 Contact false");
+            chair.GetSymmetryTriplets();
+            chair.ComputeNodeFunctionalities();
+            Assert.Equal(new[] { Functionality.anti_supportive, Functionality.contacting }, chair.nodes[4].functionalities.ToArray());
+        }
+
+        [Fact]
+        public void APolygonCloneHasItsOwnCornersAndEdges()
+        {
+            Polygon square = Square(0);
+            Polygon copy = (Polygon)square.Clone();
+            Assert.Equal(4, copy.linesegments.Count);
+            Assert.Equal(square.points[1].pos, copy.linesegments[0].v.pos);
+            Assert.Equal(square.points3[1].pos, copy.linesegments[0].v3.pos);
+        }
+
+        [Fact]
+        public void AProxyFromCornerListsClonesOntoItsOwnCorners()
+        {
+            Polygon bot = Square(0), top = Square(1);
+            PolyProxy box = new PolyProxy(bot.points.Concat(top.points).ToList(), bot.points3.Concat(top.points3).ToList());
+            PolyProxy copy = (PolyProxy)box.Clone();
+            for (int f = 0; f < 6; f++)
+                for (int j = 0; j < 4; j++)
+                {
+                    Assert.Equal(box.polygons[f].points3[j].pos, copy.polygons[f].points3[j].pos);
+                    Assert.Contains(copy.polygons[f].points3[j], copy.points3);
+                }
+        }
+
+        [Fact]
+        public void AProxyFromTwoOutlinesHasOneFacePerSide()
+        {
+            Assert.Equal(6, PolyProxy.MakePolyProxy(Square(0), Square(1)).polygons.Count);
+        }
+
+        [Fact]
+        public void MovingAHandleMovesItsRotationCircle()
+        {
+            RigidTransMetaphor handle = new RigidTransMetaphor(new Vector3d());
+            RotationMetaphor turn = new RotationMetaphor(new Vector3d(), new Vector3d(0, 0, 1), 1, 4);
+            handle.AddMetaphor(turn);
+            handle.Translate(new Vector3d(2, 0, 0));
+            handle.TranslateUpdate();
+            Assert.Equal(new Vector3d(3, 0, 0), turn.points[0]);
         }
 
         [Fact]
@@ -182,6 +278,32 @@ namespace Tests
             click(2);
             Assert.Contains("# mesh generated: 6", synthesize());
             form.GetMeshView().Clear();
+        }
+
+        [Fact]
+        public void AnImageWithNoShapeGetsNoThumbnail()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "thumbnails");
+            string images = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "model_images");
+            Directory.CreateDirectory(Path.Combine(dir, "model_images"));
+            foreach (string name in new[] { "chair", "none", "table" })
+                File.Copy(Path.Combine(images, name == "none" ? "stool.png" : name + ".png"), Path.Combine(dir, "model_images", name + ".png"), true);
+            Assert.NotNull(App.Form); // which loads the shipped shapes
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                using (FormMain shown = new FormMain())
+                {
+                    App.Call(shown, "FormMain_Load", shown, EventArgs.Empty);
+                    Assert.Equal(2, App.Get<List<ComponentGraph>>(shown, "_all_shapes").Count);
+                    Assert.Equal(2, App.Get<ThumbnailsSequence>(shown, "flpThumbnails").Controls.Count);
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
         }
 
         [Fact]

@@ -170,10 +170,9 @@ namespace FunctionalSubstructure
                string suffix = filepath.Substring(filepath.Length - 4, 4);
                string filename = Path.GetFileName(filepath);
 
-               StreamWriter sr = new StreamWriter(filepath);
-               if (suffix.Equals(".cam"))// save .cam file
-                   meshView.SaveTransformationMatrix(sr);
-               sr.Close();
+               using (StreamWriter sr = new StreamWriter(filepath))
+                   if (suffix.Equals(".cam"))// save .cam file
+                       meshView.SaveTransformationMatrix(sr);
                meshView.Refresh();
 
            }
@@ -195,10 +194,9 @@ namespace FunctionalSubstructure
                 string suffix = filepath.Substring(filepath.Length - 4, 4);
                 string filename = Path.GetFileName(filepath);
 
-                StreamReader sr = new StreamReader(filepath);
-                if (suffix.Equals(".cam"))// load .cam file
-                    meshView.LoadTransformationMatrix(sr);
-                sr.Close();
+                using (StreamReader sr = new StreamReader(filepath))
+                    if (suffix.Equals(".cam"))// load .cam file
+                        meshView.LoadTransformationMatrix(sr);
                 meshView.Refresh();
 
             }
@@ -437,9 +435,9 @@ namespace FunctionalSubstructure
             string filename = Path.GetFileName(filepath);
             // Assumes a three-letter extension plus the dot, which holds for .obj and .off.
             objectName = filepath.Substring(0, filepath.Length - 4);
-            StreamReader sr = new StreamReader(filepath);
-            Mesh mesh = new Mesh(sr,suffix);
-            sr.Close();
+            Mesh mesh;
+            using (StreamReader sr = new StreamReader(filepath))
+                mesh = new Mesh(sr,suffix);
             MeshRecord rec = new MeshRecord(mesh);
             rec.Filename = filepath;
             //add to the meshview
@@ -614,7 +612,7 @@ namespace FunctionalSubstructure
         private void FormMain_Load(object sender, EventArgs e)
         {
             string imagedir = ".\\model_images\\";
-            string[] filepaths = Directory.GetFiles(imagedir, "*.png");
+            string[] filepaths = Directory.Exists(imagedir) ? Directory.GetFiles(imagedir, "*.png") : new string[0];
 
             List<Image> images = new List<Image>();
             int idx = 0;
@@ -622,7 +620,6 @@ namespace FunctionalSubstructure
             {
                 // Read through File, which MONO_IOMAP serves; GDI+ opens the path itself and cannot.
                 Bitmap image = new Bitmap(new MemoryStream(File.ReadAllBytes(filepath)));
-                images.Add(image);
                 //load the corresponding component graph
                 // Mono lists the files as .\model_images\/name.png, so the last of either separator counts.
                 int gr_idx = Math.Max(filepath.LastIndexOf('\\'), filepath.LastIndexOf('/'));
@@ -643,6 +640,8 @@ namespace FunctionalSubstructure
 
                     if (gs_name.ToLower() == id.ToLower())
                     {
+                        // Only an image with a shape gets a thumbnail, so thumbnail i shows shape i.
+                        images.Add(image);
                         _all_shapes.Add(graphinlist);
                         break;
                     }
