@@ -618,8 +618,6 @@ namespace FunctionalSubstructure
             int idx = 0;
             foreach (string filepath in filepaths)
             {
-                // Read through File, which MONO_IOMAP serves; GDI+ opens the path itself and cannot.
-                Bitmap image = new Bitmap(new MemoryStream(File.ReadAllBytes(filepath)));
                 //load the corresponding component graph
                 // Mono lists the files as .\model_images\/name.png, so the last of either separator counts.
                 int gr_idx = Math.Max(filepath.LastIndexOf('\\'), filepath.LastIndexOf('/'));
@@ -641,7 +639,8 @@ namespace FunctionalSubstructure
                     if (gs_name.ToLower() == id.ToLower())
                     {
                         // Only an image with a shape gets a thumbnail, so thumbnail i shows shape i.
-                        images.Add(image);
+                        // Read through File, which MONO_IOMAP serves; GDI+ opens the path itself and cannot.
+                        images.Add(new Bitmap(new MemoryStream(File.ReadAllBytes(filepath))));
                         _all_shapes.Add(graphinlist);
                         break;
                     }
